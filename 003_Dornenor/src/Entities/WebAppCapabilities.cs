@@ -1,0 +1,6 @@
+namespace Dornenor.Entities;
+
+public class WebAppCapabilities
+{
+    public WebAppCapabilities() { }
+}

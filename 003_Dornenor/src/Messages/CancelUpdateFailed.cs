@@ -1,0 +1,64 @@
+using System;
+using System.Text.Json.Serialization;
+using Dornenor.Contracts.Dispatchers;
+using Dornenor.Contracts.Loggers;
+using Dornenor.Loggers.Attributes;
+using Dornenor.Serializers.Attributes;
+
+namespace Dornenor.Messages;
+
+/// <summary>
+/// Sent when cancelling the update fails, and also logged as an astray.
+/// </summary>
+[Event("When the app update was cancelled", DiagnosticLevel.Optional,
+    DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance,
+    EventType.ApplicationLogic)]
+[JsonDiscriminator("[Infrastructure] Cancel Update Failed")]
+public class CancelUpdateFailed : MessageToWebApp, IAstray
+{
+    [Log("After which app status will the message be dispatched to the web app.", 
+        dispatchAfterStatus: DispatchAfterStatus.Initialized)]
+    [JsonIgnore]
+    public override DispatchAfterStatus DispatchAfter
+    {
+        get => DispatchAfterStatus.Initialized;
+    }
+
+    /// <summary>
+    /// Only Message is sent, as Payload.Reason. The exception itself is JsonIgnored.
+    /// </summary>
+    [Log("The exception causing cancelling update to fail.")]
+    [JsonIgnore]
+    public Exception Exception { get; }
+
+    [Log("The payload of the message.")]
+    [JsonPropertyName("payload")]
+    public MessagePayload Payload
+    {
+        get;
+        set;
+    }
+
+    /// <summary>
+    /// The exception must not be null, because its Message is read.
+    /// </summary>
+    public CancelUpdateFailed(Exception exception)
+    {
+        this.Exception = exception;
+        this.Payload = new MessagePayload() { Reason = exception.Message };
+    }
+
+    /// <summary>
+    /// Used only by JSON deserialization, which leaves Exception null.
+    /// </summary>
+    [JsonConstructor]
+    private CancelUpdateFailed() : base()
+    {
+    }
+
+    public class MessagePayload
+    {
+        [JsonPropertyName("reason")]
+        public string Reason { get; set; }
+    }
+}

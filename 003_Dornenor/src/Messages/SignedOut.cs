@@ -1,0 +1,15 @@
+namespace Dornenor.Messages;
+
+using Dornenor.Contracts.Loggers;
+using Dornenor.Contracts.Messages;
+using Dornenor.Loggers.Attributes;
+using Dornenor.Serializers.Attributes;
+
+/// <summary>
+/// Sign-out notification with no payload.
+/// </summary>
+[Event("When a user is signed out from Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[JsonDiscriminator("[Auth] Signed Out")]
+public class SignedOut : Message
+{
+}

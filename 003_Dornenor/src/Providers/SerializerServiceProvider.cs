@@ -1,0 +1,34 @@
+using System.Threading.Tasks;
+using Dornenor.Contracts.Providers;
+using Dornenor.Serializers;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dornenor.Providers
+{
+	/// <summary>
+	/// Provides the serializer service for the application.
+	/// </summary>
+	public class SerializerServiceProvider : IServiceProvider
+	{
+		/// <summary>
+		/// Boots the service provider. This method is a placeholder for any initialization logic.
+		/// </summary>
+		/// <param name="container">The service provider instance.</param>
+		/// <returns></returns>
+		public Task Boot(ServiceProvider container) => Task.CompletedTask;
+
+		/// <summary>
+		/// Registers the serializer service in the dependency injection container.
+		/// </summary>
+		/// <param name="container">The service collection to register the serializer service with.</param>
+		public void Register(IServiceCollection container) => container.AddSingleton<Serializer>();
+
+		/// <summary>
+		/// Shuts down the service provider. This method is a placeholder for any cleanup logic.
+		/// </summary>
+		/// <param name="container">The service provider instance.</param>
+		/// <returns></returns>
+		public Task Shutdown(ServiceProvider container) => Task.CompletedTask;
+
+	}
+}

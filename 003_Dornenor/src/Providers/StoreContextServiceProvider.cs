@@ -1,0 +1,33 @@
+using System.Threading.Tasks;
+using Dornenor.Contracts.Providers;
+using Dornenor.Services;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dornenor.Providers
+{
+	/// <summary>
+	/// Provides the store context service for the application.
+	/// </summary>
+	public class StoreContextServiceProvider : IServiceProvider
+	{
+		/// <summary>
+		/// Boots the service provider. This method is a placeholder for any initialization logic.
+		/// </summary>
+		/// <param name="container">The service provider instance.</param>
+		/// <returns></returns>
+		public Task Boot(ServiceProvider container) => Task.CompletedTask;
+
+		/// <summary>
+		/// Registers the store context service in the dependency injection container.
+		/// </summary>
+		/// <param name="container">The service collection to register the store context service with.</param>
+		public void Register(IServiceCollection container) => container.AddSingleton<StoreContextService>();
+
+		/// <summary>
+		/// Shuts down the service provider. This method is a placeholder for any cleanup logic.
+		/// </summary>
+		/// <param name="container">The service provider instance.</param>
+		/// <returns></returns>
+		public Task Shutdown(ServiceProvider container) => Task.CompletedTask;
+	}
+}

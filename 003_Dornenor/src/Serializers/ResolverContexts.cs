@@ -1,0 +1,138 @@
+using Dornenor.Messages;
+using System.Text.Json.Serialization.Metadata;
+
+namespace Dornenor.Serializers
+{
+    /// <summary>
+    /// Provides polymorphism configurations.
+    /// </summary>
+    public static class ResolverContexts
+    {
+        /// <summary>
+        /// Gets an array of polymorphism configurations.
+        /// Each configuration defines a base type and its derived types,
+        /// along with the discriminator key used for serialization.
+        /// </summary>
+        public static readonly PolymorphismContext[] PolymorphismContexts =
+        [
+            // Entity
+            new(typeof(Dornenor.Entities.FileInfo), [
+                new JsonDerivedType(typeof(Dornenor.Entities.FileInfo), "File Info"),
+                new JsonDerivedType(typeof(Dornenor.Entities.LocalFileInfo), "Local File Info"),
+                new JsonDerivedType(typeof(Dornenor.Entities.NetworkFileInfo), "Network File Info")
+                ], "type"),
+
+            // Messages
+            new (typeof(Dornenor.Contracts.Dispatchers.IDispatchable), [
+                new JsonDerivedType(typeof(AcquireDelegatedToken), "[Auth] Acquire Delegated token"),
+                new JsonDerivedType(typeof(AcquireDelegatedTokenCanceled), "[Auth] Acquire Delegated token canceled"),
+                new JsonDerivedType(typeof(AcquireDelegatedTokenFailed), "[Auth] Acquire Delegated token failed"),
+                new JsonDerivedType(typeof(AppCrashed), "[Infrastructure] App Crashed"),
+                new JsonDerivedType(typeof(AppWindowShowed), "[Infrastructure] App Window Showed"),
+                new JsonDerivedType(typeof(Astray), "[Infrastructure] Astray"),
+                new JsonDerivedType(typeof(AutoSignInDisabled), "[Auth] Auto Sign-in Disabled"),
+                new JsonDerivedType(typeof(CancelUpdate), "[Infrastructure] Cancel Update"),
+                new JsonDerivedType(typeof(CancelUpdateFailed), "[Infrastructure] Cancel Update Failed"),
+                new JsonDerivedType(typeof(Checkpoint), "[Infrastructure] Checkpoint"),
+                new JsonDerivedType(typeof(CheckUpdate), "[Infrastructure] Check Update"),
+                new JsonDerivedType(typeof(CheckUpdateFailed), "[Infrastructure] Check Update Failed"),
+                new JsonDerivedType(typeof(CloseApplication), "[Infrastructure] Close Application"),
+                new JsonDerivedType(typeof(CloseApplicationInitiated), "[Infrastructure] Close Application Initiated"),
+                new JsonDerivedType(typeof(CloseApplicationSuspended), "[Infrastructure] Close Suspended"),
+                new JsonDerivedType(typeof(CommandLineActivated), "[Activation] Command Line Activated"),
+                new JsonDerivedType(typeof(ConnectedToGoogle), "[Integration] Connected to Google"),
+                new JsonDerivedType(typeof(ConnectedToOneDrive), "[Integration] Connected to OneDrive"),
+                new JsonDerivedType(typeof(ConnectToGoogle), "[Integration] Connect to Google"),
+                new JsonDerivedType(typeof(ConnectToGoogleFailed), "[Integration] Connect to Google Failed"),
+                new JsonDerivedType(typeof(ConnectToOneDrive), "[Integration] Connect to OneDrive"),
+                new JsonDerivedType(typeof(ConnectToOneDriveCanceled), "[Integration] Connect to OneDrive Canceled"),
+                new JsonDerivedType(typeof(ConnectToOneDriveFailed), "[Integration] Connect to OneDrive Failed"),
+                new JsonDerivedType(typeof(CTAConsentRegistered), "[Infrastructure] CTA Consent Registered"),
+                new JsonDerivedType(typeof(DelegatedTokenAcquired), "[Auth] Delegated token acquired"),
+                new JsonDerivedType(typeof(DevToolLaunched), "[Infrastructure] Dornenor DevTool Launched"),
+                new JsonDerivedType(typeof(DisposedWebView2Detected), "[Infrastructure] Disposed WebView2 Detected"),
+                new JsonDerivedType(typeof(FeatureFlagsRefreshed), "[Infrastructure] Feature Flags Refreshed"),
+                new JsonDerivedType(typeof(FileActivated), "[Activation] File Activated"),
+                new JsonDerivedType(typeof(FileLoaded), "[Asset] File Loaded"),
+                new JsonDerivedType(typeof(FilesSelectedToEdit), "[Project] Files Selected to Edit"),
+                new JsonDerivedType(typeof(FirstInteractableScreenShowed), "[Infrastructure] First Interactable Screen Showed"),
+                new JsonDerivedType(typeof(InAppReviewCancelled), "[Infrastructure] In-App Review Cancelled"),
+                new JsonDerivedType(typeof(InAppReviewFailed), "[Infrastructure] In-App Review Failed"),
+                new JsonDerivedType(typeof(InAppReviewSubmitted), "[Infrastructure] In-App Review Submitted"),
+                new JsonDerivedType(typeof(InstallUpdate), "[Infrastructure] Install Update"),
+                new JsonDerivedType(typeof(InstallUpdateFailed), "[Infrastructure] Install Update Failed"),
+                new JsonDerivedType(typeof(LaunchActivated), "[Activation] Launch Activated"),
+                new JsonDerivedType(typeof(LaunchDevTool), "[Infrastructure] Launch Dornenor DevTool"),
+                new JsonDerivedType(typeof(LaunchDevToolFailed), "[Infrastructure] Launch Dornenor DevTool Failed"),
+                new JsonDerivedType(typeof(LaunchDevToolRejected), "[Infrastructure] Launch Dornenor DevTool Rejected"),
+                new JsonDerivedType(typeof(LaunchInAppReview), "[Infrastructure] Launch In-App Review"),
+                new JsonDerivedType(typeof(LaunchSourceDetected), "[Infrastructure] Launch Source Detected"),
+                new JsonDerivedType(typeof(LaunchUri), "[Infrastructure] Launch Uri"),
+                new JsonDerivedType(typeof(LaunchUriFailed), "[Infrastructure] Launch Uri Failed"),
+                new JsonDerivedType(typeof(LinkedWithGoogle), "[Auth] Linked with Google"),
+                new JsonDerivedType(typeof(LinkWithGoogle), "[Auth] Link with Google"),
+                new JsonDerivedType(typeof(LinkWithGoogleFailed), "[Auth] Link with Google Failed"),
+                new JsonDerivedType(typeof(LoadFile), "[Asset] Load File"),
+                new JsonDerivedType(typeof(LoadFileFailed), "[Asset] Load File Failed"),
+                new JsonDerivedType(typeof(LogHistory), "[Infrastructure] Log History"),
+                new JsonDerivedType(typeof(MainAppLaunched), "[Infrastructure] Main App Launched"),
+                new JsonDerivedType(typeof(MessageActivated), "[Infrastructure] Message Activated"),
+                new JsonDerivedType(typeof(Navigate), "[Infrastructure] Web App Navigate"),
+                new JsonDerivedType(typeof(NavigateToPage), "[Infrastructure] Navigate To Page"),
+                new JsonDerivedType(typeof(NavigateToPageSkipped), "[Infrastructure] Navigate To Page Skipped"),
+                new JsonDerivedType(typeof(NavigateToUnderlay), "[Infrastructure] Navigate To Underlay"),
+                new JsonDerivedType(typeof(NavigateToUnderlaySkipped), "[Infrastructure] Navigate To Underlay Skipped"),
+                new JsonDerivedType(typeof(NewVideoActivated), "[Activation] New video Activated"),
+                new JsonDerivedType(typeof(PageNavigated), "[Infrastructure] Page Navigated"),
+                new JsonDerivedType(typeof(PageUnmounted), "[Infrastructure] Page Unmounted"),
+                new JsonDerivedType(typeof(ParseCommandLineFailed), "[Infrastructure] Parse Command Line Failed"),
+                new JsonDerivedType(typeof(ProcessBootstrapped), "[Infrastructure] Process Bootstrapped"),
+                new JsonDerivedType(typeof(ProcessLaunched), "[Infrastructure] Process Launched"),
+                new JsonDerivedType(typeof(ProcessTerminated), "[Infrastructure] Process Terminated"),
+                new JsonDerivedType(typeof(ProtocolActivated), "[Activation] Protocol Activated"),
+                new JsonDerivedType(typeof(ReadGroupPolicyFailed), "[Infrastructure] Read Group Policy Failed"),
+                new JsonDerivedType(typeof(ReceiveMessageFailed), "[Infrastructure] Receive Message Failed"),
+                new JsonDerivedType(typeof(RefreshFeatureFlagsTimedOut), "[Infrastructure] Refresh Feature Flags Timed Out"),
+                new JsonDerivedType(typeof(RefreshFeatureFlagsTriggered), "[Infrastructure] Refresh Feature Flags Triggered"),
+                new JsonDerivedType(typeof(RegisterCTAConsent), "[Infrastructure] Register CTA Consent"),
+                new JsonDerivedType(typeof(ResidueProcessDetected), "[Infrastructure] Residue Process Detected"),
+                new JsonDerivedType(typeof(SessionEstablished), "[Infrastructure] Web App Session Established"),
+                new JsonDerivedType(typeof(SessionTerminated), "[Infrastructure] Web App Session Terminated"),
+                new JsonDerivedType(typeof(SignedIn), "[Auth] Signed In"),
+                new JsonDerivedType(typeof(SignedOut), "[Auth] Signed Out"),
+                new JsonDerivedType(typeof(SignIn), "[Auth] Sign In"),
+                new JsonDerivedType(typeof(SignInCanceled), "[Auth] Sign In Canceled"),
+                new JsonDerivedType(typeof(SignInFailed), "[Auth] Sign In Failed"),
+                new JsonDerivedType(typeof(SignOut), "[Auth] Sign Out"),
+                new JsonDerivedType(typeof(SignOutRejected), "[Auth] Sign Out Rejected"),
+                new JsonDerivedType(typeof(SPOEnvironmentLoaded), "[Infrastructure] SPO Environment Loaded"),
+                new JsonDerivedType(typeof(UncaughtExceptionDetected), "[Infrastructure] Uncaught Exception Detected"),
+                new JsonDerivedType(typeof(UnderlayNavigated), "[Infrastructure] Underlay Navigated"),
+                new JsonDerivedType(typeof(UnderlayUnmounted), "[Infrastructure] Underlay Unmounted"),
+                new JsonDerivedType(typeof(UnmountPage), "[Infrastructure] Unmount Page"),
+                new JsonDerivedType(typeof(UnmountPageRejected), "[Infrastructure] Unmount Page Rejected"),
+                new JsonDerivedType(typeof(UnmountUnderlay), "[Infrastructure] Unmount Underlay"),
+                new JsonDerivedType(typeof(UnmountUnderlayRejected), "[Infrastructure] Unmount Underlay Rejected"),
+                new JsonDerivedType(typeof(UpdateCancelled), "[Infrastructure] Update Cancelled"),
+                new JsonDerivedType(typeof(UpdateDetected), "[Infrastructure] Update Detected"),
+                new JsonDerivedType(typeof(UpdateInstalled), "[Infrastructure] Update Installed"),
+                new JsonDerivedType(typeof(UpdateNotFound), "[Infrastructure] Update Not Found"),
+                new JsonDerivedType(typeof(UpdateProgressChanged), "[Infrastructure] Update Progress Changed"),
+                new JsonDerivedType(typeof(UriLaunched), "[Infrastructure] Uri Launched"),
+                new JsonDerivedType(typeof(WebAppInitialized), "[Infrastructure] Web App Initialized"),
+                new JsonDerivedType(typeof(WebAppNavigated), "[Infrastructure] Web App Navigated"),
+                new JsonDerivedType(typeof(WebAppReloaded), "[Infrastructure] Web App Reloaded"),
+                new JsonDerivedType(typeof(WebAppReloadTriggered), "[Infrastructure] Web App Reload Triggered"),
+                new JsonDerivedType(typeof(WebView2DOMLoaded), "[Infrastructure] WebView2 DOM Loaded"),
+                new JsonDerivedType(typeof(WebView2InitFailed), "[Infrastructure] WebView2 Init Failed"),
+                new JsonDerivedType(typeof(WebView2InitializationStarted), "[Infrastructure] WebView2 Initialization Started"),
+                new JsonDerivedType(typeof(WebView2Initialized), "[Infrastructure] WebView2 Initialized"),
+                new JsonDerivedType(typeof(WebView2NavigationCompleted), "[Infrastructure] WebView2 Navigation Completed"),
+                new JsonDerivedType(typeof(WebView2NavigationFailed), "[Infrastructure] WebView2 Navigation Failed"),
+                new JsonDerivedType(typeof(WebView2ProcessFailed), "[Infrastructure] WebView2 Process Failed"),
+                new JsonDerivedType(typeof(WebView2Ready), "[Infrastructure] WebView2 Ready"),
+                new JsonDerivedType(typeof(WebView2RuntimeNotFound), "[Infrastructure] WebView2 Runtime Not Found")
+                ], "type"),
+        ];
+    }
+}
