@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Providers;
 
 namespace Dornenor.Config;

@@ -26,6 +26,13 @@ public class Dispatcher
         this.Strategies = strategies;
     }
 
+    /// <summary>
+    /// Dispatches a message that starts its own trace, outside any handled message.
+    /// </summary>
+    public Task Dispatch(IDispatchable message, [CallerMemberName] string memberName = "",
+        [CallerFilePath] string fileName = "", [CallerLineNumber] int lineNumber = 0)
+        => Dispatch(message, null, memberName, fileName, lineNumber);
+
     public async Task Dispatch(IDispatchable message, IDispatchable scope, [CallerMemberName] string memberName = "",
         [CallerFilePath] string fileName = "", [CallerLineNumber] int lineNumber = 0)
     {

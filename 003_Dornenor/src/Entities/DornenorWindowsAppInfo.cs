@@ -58,7 +58,7 @@ namespace Dornenor.Entities
 
         [JsonPropertyName("appEnvironment")]
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public Config.Environment AppEnvironment { get; }
+        public Contracts.Config.Environment AppEnvironment { get; }
 
         [JsonPropertyName("userType")]
         [JsonConverter(typeof(JsonStringArrayEnumConverter<UserType>))]

@@ -25,7 +25,7 @@ public class AcquireDelegatedTokenHandler(
         {
             // A user of type None has no account to sign in with; the thrown error is reported as
             // a failure message.
-            if (user.Type == Entities.UserType.None)
+            if (user.Type == Contracts.Entities.UserType.None)
             {
                 throw new System.InvalidOperationException("Current user is none");
             }

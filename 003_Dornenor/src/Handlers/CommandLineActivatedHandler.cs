@@ -5,6 +5,7 @@ using Dornenor.Messages;
 using Dornenor.Utils;
 using Dornenor.Config;
 using Dornenor.Entities;
+using FileInfo = Dornenor.Entities.FileInfo;
 using Dornenor.Loggers;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Handlers;

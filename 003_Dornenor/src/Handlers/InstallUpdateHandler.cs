@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Handlers;
-using Dornenor.Extensions;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Services;

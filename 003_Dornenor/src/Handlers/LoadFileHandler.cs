@@ -5,10 +5,11 @@ using System.Threading.Tasks;
 using Dornenor.Config;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Entities;
+using FileInfo = Dornenor.Entities.FileInfo;
 using Dornenor.Facades;
 using Dornenor.Loggers;
 using Dornenor.Messages;
-using Dornenor.Services.CDP.Runtime;
+using static Dornenor.Services.CDP.Runtime;
 
 namespace Dornenor.Handlers
 {

@@ -10,6 +10,7 @@ using Dornenor.Config;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Handlers;
 using Dornenor.Entities;
+using FileInfo = Dornenor.Entities.FileInfo;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 

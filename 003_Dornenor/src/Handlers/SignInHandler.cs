@@ -62,14 +62,14 @@ namespace Dornenor.Handlers
             {
                 // Silent sign-in needing interaction resets to an anonymous user and stops without
                 // showing a login screen.
-                UserSettings.Values.CurrentUser = new User(containAutoLoginBlocked: false);
+                UserSettings.Values.CurrentUser = new User(defaultToSystemAccount: false);
 
                 // Immediately terminate the signing-in process by dispatching AutoSignInDisabled since we don't want to prompt user with the login screen
                 await Dispatcher.Dispatch(new AutoSignInDisabled(ex)).ConfigureAwait(false);
             }
             catch (MicrosoftAuthCanceledException ex) // user closed the login form
             {
-                UserSettings.Values.CurrentUser = new User(containAutoLoginBlocked: false);
+                UserSettings.Values.CurrentUser = new User(defaultToSystemAccount: false);
 
                 await Dispatcher.Dispatch(new SignInCanceled(ex)).ConfigureAwait(false);
             }

@@ -30,7 +30,7 @@ namespace Dornenor.Handlers
             }
 
             // Reset users preference to anonymous after sign-out
-            UserSettings.Values.CurrentUser = new Entities.User(containAutoLoginBlocked: false);
+            UserSettings.Values.CurrentUser = new Entities.User(defaultToSystemAccount: false);
             // A null payload leaves the sign-in screen error unmuted.
             AppState.MuteErrorOnSignInScreen = message.Payload?.MuteError ?? false;
 

@@ -10,7 +10,7 @@ namespace Dornenor.Messages;
 /// Base for launch events. ToHash gives each one a stable key, so that two launches with the same
 /// content can be recognised as the same.
 /// </summary>
-public abstract class Activated : Message
+public abstract class Activated : Message, IInternalDispatchable
 {
     public abstract string ToHash();
 

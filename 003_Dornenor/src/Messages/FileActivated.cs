@@ -1,6 +1,7 @@
 using Dornenor.Contracts.Entities;
 using Dornenor.Contracts.Loggers;
 using Dornenor.Entities;
+using FileInfo = Dornenor.Entities.FileInfo;
 using Dornenor.Loggers.Attributes;
 using Dornenor.Serializers.Attributes;
 using System;
@@ -8,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
 using Windows.Storage;
+using FileAttributes = Windows.Storage.FileAttributes;
 
 namespace Dornenor.Messages;
 

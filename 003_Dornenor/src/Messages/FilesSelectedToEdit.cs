@@ -2,6 +2,7 @@ using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Loggers;
 using Dornenor.Contracts.Messages;
 using Dornenor.Entities;
+using FileInfo = Dornenor.Entities.FileInfo;
 using Dornenor.Loggers.Attributes;
 using Dornenor.Serializers.Attributes;
 using System.Collections.Generic;
@@ -58,9 +59,9 @@ public class FilesSelectedToEdit : MessageToWebApp, ILaunchSource, IInternalDisp
 	{
 		// A null referrer gives null launcher and run id, but the source is always "open_with".
 		return new LaunchInfo(
-			source: "open_with",
-			wasLaunchedBy: Referrer?.Alias,
-			wasLaunchedWithRunId: Referrer?.CorrelationId);
+			method: "open_with",
+			referrer: Referrer?.Alias,
+			correlationId: Referrer?.CorrelationId);
 	}
 
 	/// <summary>

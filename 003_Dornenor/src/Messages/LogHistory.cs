@@ -12,7 +12,7 @@ namespace Dornenor.Messages
     /// </summary>
     [Event("The tracking of all events emitted in various dispatcher", diagnosticLevel: DiagnosticLevel.Optional, dataClassification: DataClassification.ProductServicePerformance, EventType.ApplicationLogic)]
     [JsonDiscriminator("[Infrastructure] Log History")]
-    public sealed class LogHistory : DispatchableContext
+    public sealed class LogHistory : DispatchableContext, IDispatchable
     {
         /// <summary>
         /// No assignment here, so the value is Guid.Empty.

@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// </summary>
 [Event("A request to register a CTA consent", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.UserAction)]
 [JsonDiscriminator("[Infrastructure] Register CTA Consent")]
-public class RegisterCTAConsent : Message
+public class RegisterCTAConsent : Message, IInternalDispatchable
 {
     #region Properties (1)
 

@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// </summary>
 [Event("A request to sign into Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.UserAction)]
 [JsonDiscriminator("[Auth] Sign In")]
-public class SignIn : Message
+public class SignIn : Message, Contracts.Dispatchers.IInternalDispatchable
 {
     #region Properties (1)
 

@@ -13,7 +13,7 @@ using System.Text.Json.Serialization;
 /// </summary>
 [Event("When the user signed into Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Signed In")]
-public class SignedIn : Message
+public class SignedIn : Message, Contracts.Dispatchers.IInternalDispatchable
 {
     #region Properties (2)
 

@@ -10,6 +10,6 @@ using Dornenor.Serializers.Attributes;
 /// </summary>
 [Event("When a user is signed out from Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Signed Out")]
-public class SignedOut : Message
+public class SignedOut : Message, Contracts.Dispatchers.IInternalDispatchable
 {
 }

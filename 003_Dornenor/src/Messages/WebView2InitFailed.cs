@@ -12,7 +12,7 @@ namespace Dornenor.Messages
     /// </summary>
     [Event("When WebView2 initialization failed", DiagnosticLevel.Required, DataClassification.ProductServicePerformance, EventType.ApplicationLogic)]
     [JsonDiscriminator("[Infrastructure] WebView2 Init Failed")]
-    public class WebView2InitFailed : Message, IAstray
+    public class WebView2InitFailed : Message, IAstray, IInternalDispatchable
     {
         /// <summary>
         /// Has no Log attribute, so telemetry does not record the URI; it is still serialized.

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Loggers;
 using Dornenor.Utils;
 using CommunityToolkit.Mvvm.DependencyInjection;

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Dornenor.Config;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Entities;
 using Dornenor.Services;
 using Dornenor.Utils;

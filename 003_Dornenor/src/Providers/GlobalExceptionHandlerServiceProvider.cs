@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.ExceptionHandlers;
 using Microsoft.Extensions.DependencyInjection;
 using System.Runtime.Caching;

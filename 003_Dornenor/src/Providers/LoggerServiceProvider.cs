@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Loggers;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Loggers;
 using Dornenor.Loggers.Entities;
 using Dornenor.Loggers.Strategies.Console;

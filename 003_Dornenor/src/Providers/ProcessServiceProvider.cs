@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Dornenor.Config;
 using Dornenor.Contracts.Processes;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Processes;
 using Microsoft.Extensions.DependencyInjection;
 

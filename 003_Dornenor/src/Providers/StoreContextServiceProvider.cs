@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Services;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Dornenor.Config;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Serializers;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Foundation;
 using Dornenor.ViewModels;
 using Dornenor.Views;

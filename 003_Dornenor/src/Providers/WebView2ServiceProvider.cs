@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Dornenor.Contracts.Providers;
+using IServiceProvider = Dornenor.Contracts.Providers.IServiceProvider;
 using Dornenor.Facades;
 using Dornenor.Services;
 using Dornenor.Services.CDP;

@@ -58,7 +58,7 @@ namespace Dornenor.Services
         {
             var user = UserSettings.Values.CurrentUser;
             // No user is signed in, so nothing is scheduled and the chain ends.
-            if (user.Type == AccountType.Unknown)
+            if (user.Type == Contracts.Entities.UserType.Unknown)
             {
                 return;
             }

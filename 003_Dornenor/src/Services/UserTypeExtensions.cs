@@ -1,4 +1,5 @@
 using Dornenor.Contracts.Entities;
+using Dornenor.ViewModels.RouteKeys;
 
 namespace Dornenor.Services
 {
@@ -20,6 +21,14 @@ namespace Dornenor.Services
             }
 
             return "Unknown";
+        }
+
+        /// <summary>
+        /// Consumer takes precedence here too; a user that is neither gets the consumer web app.
+        /// </summary>
+        public static Variant ToVariant(this UserType self)
+        {
+            return !self.HasFlag(UserType.Consumer) && self.HasFlag(UserType.Commercial) ? Variant.Commercial : Variant.Consumer;
         }
     }
 }

@@ -1,4 +1,3 @@
-using Dornenor.Extensions;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.Web.WebView2.Core;
 using System;

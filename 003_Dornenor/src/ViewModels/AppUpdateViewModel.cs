@@ -108,7 +108,7 @@ namespace Dornenor.ViewModels
             var viewModelType = ViewModel.GetViewModelType(routeKey.GetType());
             // When the route points to the step type already shown, that instance is reused and
             // prepared again instead of being recreated.
-            if (viewModelType.viewModelType == ActiveViewModel?.GetType())
+            if (viewModelType.VMType == ActiveViewModel?.GetType())
             {
                 // The scope is set before Prepare, because Prepare may dispatch navigation
                 // messages.
@@ -124,7 +124,7 @@ namespace Dornenor.ViewModels
             }
             else
             {
-                var viewModel = (IAppUpdateComponentViewModel)Container.GetRequiredService(viewModelType.viewModelType);
+                var viewModel = (IAppUpdateComponentViewModel)Container.GetRequiredService(viewModelType.VMType);
                 viewModel.SetScope(Dispatcher.Scope);
 
                 var prepared = viewModel.Prepare(routeKey, AppUpdateRetryState);

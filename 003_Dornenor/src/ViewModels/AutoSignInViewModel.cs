@@ -9,7 +9,6 @@ using Dornenor.ViewModels.Attributes;
 using Dornenor.Messages;
 using Dornenor.Loggers;
 using Dornenor.Services;
-using Dornenor.Entities.Extensions;
 
 namespace Dornenor.ViewModels;
 

@@ -4,7 +4,6 @@ using Dornenor.Entities;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Services;
-using Dornenor.Utilities.Entities;
 using Dornenor.ViewModels.Attributes;
 using Dornenor.ViewModels.RouteKeys;
 

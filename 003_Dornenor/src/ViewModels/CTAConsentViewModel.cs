@@ -5,7 +5,6 @@ using Dornenor.Contracts.Dispatchers;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Services;
-using Dornenor.Utilities.Entities;
 using Dornenor.ViewModels.Attributes;
 using Dornenor.ViewModels.RouteKeys;
 

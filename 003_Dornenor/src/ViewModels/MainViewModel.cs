@@ -8,7 +8,6 @@ using Dornenor.Contracts.ViewModels;
 using Dornenor.Contracts.ViewModels.RouteKeys;
 using Dornenor.Dispatchers.Strategies;
 using Dornenor.Entities;
-using Dornenor.Extensions;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Serializers;

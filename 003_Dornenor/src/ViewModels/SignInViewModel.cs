@@ -9,6 +9,7 @@ using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.ViewModels;
 using Dornenor.Contracts.ViewModels.RouteKeys;
 using Dornenor.Entities;
+using Dornenor.Contracts.Entities;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Services;

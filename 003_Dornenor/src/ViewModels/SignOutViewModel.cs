@@ -29,8 +29,8 @@ public class SignOutViewModel : LoaderViewModel
     /// </summary>
     public override async void Initialize()
     {
-        await UserSessionRefreshScheduler.Schedule(initialRun: false).ConfigureAwait(false);
-        await ECSService                 .Refresh(timeoutMilliSeconds: 5000).ConfigureAwait(false);
+        await UserSessionRefreshScheduler.Schedule(signOutWhenFailed: false).ConfigureAwait(false);
+        await ECSService                 .Refresh(timeout: 5000).ConfigureAwait(false);
 
         Proceed();
     }

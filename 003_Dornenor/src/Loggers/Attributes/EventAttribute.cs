@@ -11,32 +11,44 @@ namespace Dornenor.Loggers.Attributes;
 public sealed class EventAttribute : Attribute, ITelemetryEventMetadata
 {
     public string Description { get; }
-    public DiagnosticLevel DiagnosticLevel { get; }
-    public DataClassification DataClassification { get; }
-    public EventType EventType { get; }
+    public DiagnosticLevel DiagnosticLevel { get; private set; }
+    public DataClassification DataClassification { get; private set; }
+    public EventType EventType { get; private set; }
 
-    public EventAttribute(
-        string description,
-        DiagnosticLevel diagnosticLevel,
-        DataClassification dataClassification,
-        EventType eventType = EventType.ApplicationLogic)
+    public DiagnosticLevel Level { get => DiagnosticLevel; set => DiagnosticLevel = value; }
+    public DataClassification Sensitivity { get => DataClassification; set => DataClassification = value; }
+    public EventType Type { get => EventType; set => EventType = value; }
+
+    /// <summary>
+    /// For the named-property form: level, sensitivity and type are set as properties.
+    /// </summary>
+    public EventAttribute(string formDescription)
     {
-        Description = description;
-        DiagnosticLevel = diagnosticLevel;
-        DataClassification = dataClassification;
-        EventType = eventType;
+        Description = formDescription;
     }
 
     public EventAttribute(
-        string description,
+        string formDescription,
+        DiagnosticLevel diagnosticLevel,
+        DataClassification dataClassification,
+        EventType type = EventType.ApplicationLogic)
+    {
+        Description = formDescription;
+        DiagnosticLevel = diagnosticLevel;
+        DataClassification = dataClassification;
+        EventType = type;
+    }
+
+    public EventAttribute(
+        string formDescription,
         DiagnosticLevel diagnosticLevel,
         DataClassification[] dataClassification,
-        EventType eventType = EventType.ApplicationLogic)
+        EventType type = EventType.ApplicationLogic)
     {
-        Description = description;
+        Description = formDescription;
         DiagnosticLevel = diagnosticLevel;
         // ORs all flags together, e.g. { A, B } gives A | B; First() throws on an empty array.
         DataClassification = dataClassification.Aggregate(dataClassification.First(), (acc, curr) => acc | curr);
-        EventType = eventType;
+        EventType = type;
     }
 }

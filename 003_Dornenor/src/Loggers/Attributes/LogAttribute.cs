@@ -10,11 +10,20 @@ namespace Dornenor.Loggers.Attributes;
 [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
 public sealed class LogAttribute(
     string description,
-    DataTag dataTag,
-    object type = null,
-    LogFieldTypeFormat typeFormat = LogFieldTypeFormat.Raw)
+    DataTag dataTag = DataTag.SystemMetadata,
+    object Trunc = null,
+    LogFieldTypeFormat typeFormat = LogFieldTypeFormat.Raw,
+    object dispatchAfterStatus = null)
     : Attribute
 {
+    /// <summary>
+    /// For the named-property form: Description, Tags, LogFieldType and Redacted are set as
+    /// properties.
+    /// </summary>
+    public LogAttribute() : this(null)
+    {
+    }
+
     /// <summary>
     /// Combines all tags into one flags value; the seed is the first element, so an empty array
     /// throws.
@@ -28,8 +37,12 @@ public sealed class LogAttribute(
     {
     }
 
-    public string Description { get; } = description;
-    public DataTag DataTag { get; } = dataTag;
-    public object Type { get; } = type;
-    public LogFieldTypeFormat TypeFormat { get; } = typeFormat;
+    public string Description { get; set; } = description;
+    public DataTag DataTag { get; set; } = dataTag;
+    public object Type { get; set; } = Trunc ?? dispatchAfterStatus;
+    public LogFieldTypeFormat TypeFormat { get; set; } = typeFormat;
+
+    public DataTag Tags { get => DataTag; set => DataTag = value; }
+    public LogFieldTypeFormat LogFieldType { get => TypeFormat; set => TypeFormat = value; }
+    public object Redacted { get => Type; set => Type = value; }
 }

@@ -79,6 +79,17 @@ public class DispatchableContext : IDispatchableContext
     }
 
     /// <summary>
+    /// For the Dispatcher's own steps, which have no destination.
+    /// </summary>
+    public DispatchableContext(
+        IDispatchable dispatchable,
+        State state,
+        string source)
+        : this(dispatchable, state, null, source, "Dispatcher")
+    {
+    }
+
+    /// <summary>
     /// For logging outside a dispatch: the state is NotApplicable, there is no destination, and the
     /// dispatcher is named "NotApplicable".
     /// </summary>

@@ -175,7 +175,7 @@ public sealed class PartAData
             SystemAccountType = accountType.ToString();
             
             // Read once here; later runtime changes need SetWebView2RuntimeVersion.
-            var version = WebView2RuntimeService.GetCurrentVersion().version;
+            var version = WebView2RuntimeService.GetCurrentVersion().currentVersion;
             WebView2RuntimeVersion = version?.ToString();
         }
 
@@ -188,7 +188,7 @@ public sealed class PartAData
 
     sealed class ReleaseInfo
     {
-        [Log("The app environment.", DataTag.SystemMetadata, typeof(Config.Environment))]
+        [Log("The app environment.", DataTag.SystemMetadata, typeof(Contracts.Config.Environment))]
         public string Environment => AppConfiguration.AppEnvironment.ToString();
     }
 

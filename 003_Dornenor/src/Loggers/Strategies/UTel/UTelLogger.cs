@@ -2,7 +2,6 @@ using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Entities;
 using Dornenor.Contracts.Loggers;
 using Dornenor.Loggers.Attributes;
-using Dornenor.Loggers.Automation;
 using Dornenor.Loggers.Entities;
 using Dornenor.Loggers.Strategies.UTel.Strategies;
 using Microsoft.Identity.Client;
@@ -79,7 +78,7 @@ public partial class UTelLogger(PartAData partAData) : ILoggerStrategy
         var metadata = obj.GetType().GetCustomAttribute<EventAttribute>()
             ?? new EventAttribute(
                 formDescription: $"Unknown event {obj.GetType().Name}",
-                diagnosticLevel: DiagnosticLevel.Unknown,
+                diagnosticLevel: Contracts.Loggers.DiagnosticLevel.Unknown,
                 dataClassification: DataClassification.NotSet,
                 type: EventType.ApplicationLogic);
 
@@ -107,7 +106,7 @@ public partial class UTelLogger(PartAData partAData) : ILoggerStrategy
         var metadata = obj.GetType().GetCustomAttribute<EventAttribute>()
             ?? new EventAttribute(
                 formDescription: $"Unknown event {obj.GetType().Name}",
-                diagnosticLevel: DiagnosticLevel.Unknown,
+                diagnosticLevel: Contracts.Loggers.DiagnosticLevel.Unknown,
                 dataClassification: DataClassification.NotSet,
                 type: EventType.ApplicationLogic);
 

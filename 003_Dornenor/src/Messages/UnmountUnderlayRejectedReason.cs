@@ -1,0 +1,9 @@
+namespace Dornenor.Messages;
+
+/// <summary>
+/// Why an underlay was not unmounted.
+/// </summary>
+public enum UnmountUnderlayRejectedReason
+{
+    AlreadyUnmounted,
+}
