@@ -223,9 +223,35 @@ public static class AppConfiguration
 
     // Utilities
 
+    /// <summary>
+    /// Every key of the app settings can be overridden from the DevTool window.
+    /// </summary>
+    public static IEnumerable<string> OverrideableConfigs => ConfigurationManager.AppSettings.AllKeys.OfType<string>();
+
+    /// <summary>
+    /// The value in the app settings file, ignoring an override; null when the key is missing.
+    /// </summary>
+    public static string? GetAsStringWithoutOverride(string key) => ConfigurationManager.AppSettings.Get(key);
+
+    /// <summary>
+    /// The override the DevTool window stored in the local settings, if any. Without package
+    /// identity there are no local settings, and so no overrides.
+    /// </summary>
+    private static string? GetOverride(string key)
+    {
+        try
+        {
+            return ApplicationData.Current.LocalSettings.Values.TryGetValue(key, out var value) ? value as string : null;
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
     private static string GetAsString(string key)
     {
-        var value = ConfigurationManager.AppSettings.Get(key);
+        var value = GetOverride(key) ?? ConfigurationManager.AppSettings.Get(key);
 
         // A key present with a null value is treated the same as a missing key.
         if (!ConfigurationManager.AppSettings.AllKeys.Contains(key) || value is null)

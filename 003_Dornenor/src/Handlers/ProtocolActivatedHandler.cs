@@ -79,7 +79,7 @@ namespace Dornenor.Handlers
                 Fragment = message.TargetUri.Fragment.TrimStart('#')
             }.Uri;
 
-            var referrer = Entities.Referrer.Create(uri.Query);
+            var referrer = Entities.Referrer.Create(queryString: uri.Query);
             await Dispatcher.Dispatch(new Navigate(uri, referrer)).ConfigureAwait(false);
         }
     }

@@ -6,4 +6,8 @@ namespace Dornenor.Contracts.Loggers;
 public interface ITelemetryEventMetadata
 {
     DiagnosticLevel DiagnosticLevel { get; }
+
+    DataClassification DataClassification { get; }
+
+    EventType EventType { get; }
 }
