@@ -68,3 +68,8 @@ public sealed partial class MainView
 {
     private void InitializeComponent() { }
 }
+
+public sealed partial class SignInView
+{
+    private void InitializeComponent() { }
+}

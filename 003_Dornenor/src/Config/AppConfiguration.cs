@@ -181,6 +181,7 @@ public static class AppConfiguration
     // ECS
 
     public static string ECSTenant => GetAsString("ECS_TENANT");
+    public static Uri ECSUrl => GetAsUri("ECS_URL");
 
     // Control Transfer
 

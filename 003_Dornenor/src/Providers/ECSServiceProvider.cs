@@ -63,7 +63,7 @@ namespace Dornenor.Providers
 
 					var config = new ClientConfig(new UIVersion(AppConfiguration.AppVersion), new[]
 					{
-						new Uri("https://ecs.office.com/config/v1/OneDriveSharePoint/1.0.0.0")
+						AppConfiguration.ECSUrl
 					}, Path.Combine(AppConfiguration.CacheFolder.Path, "ecs"), queryParameters, telemetryHost)
 					{
 						// Sets the token type the client uses when a user token is attached to

@@ -92,7 +92,7 @@ namespace Dornenor.ViewModels
         /// app version, or when it has expired. For example, a skip saved today on the same version
         /// suppresses checks for 30 days.
         /// </summary>
-        private static bool ShouldCheckForUpdate(UpdateInfo? updateInfo)
+        protected static bool ShouldCheckForUpdate(UpdateInfo? updateInfo)
         {
             if (updateInfo == null)
             {
