@@ -1,6 +1,6 @@
 #pragma warning disable IDE0060
 
-using Dornenor.App.Activations.CommandLine.CLIConfig;
+using Dornenor.Activations.CommandLine.CLIConfig;
 
 using CommandLine;
 
@@ -13,7 +13,7 @@ using Windows.ApplicationModel;
 using Windows.Storage;
 
 using ParserSettings = CommandLine.ParserSettings;
-using static Dornenor.App.Config.AppConfiguration;
+using static Dornenor.Config.AppConfiguration;
 
 namespace Dornenor.CLI
 {

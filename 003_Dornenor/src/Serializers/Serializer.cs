@@ -70,6 +70,7 @@ namespace Dornenor.Serializers
                         CreateJsonDerivedType(typeof(InstallUpdate)),
                         CreateJsonDerivedType(typeof(InstallUpdateFailed)),
                         CreateJsonDerivedType(typeof(LaunchActivated)),
+                        CreateJsonDerivedType(typeof(LaunchDevTool)),
                         CreateJsonDerivedType(typeof(LaunchInAppReview)),
                         CreateJsonDerivedType(typeof(LaunchSourceDetected)),
                         CreateJsonDerivedType(typeof(LaunchUri)),
