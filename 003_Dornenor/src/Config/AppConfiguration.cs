@@ -39,7 +39,12 @@ public static class AppConfiguration
         {
             if (appVersion is null)
             {
-                var packageVersion = Package.Current.Id.Version;
+                if (PackageVersion is not { } packageVersion)
+                {
+                    // Without package identity the version is the app assembly's.
+                    return appVersion = typeof(AppConfiguration).Assembly.GetName().Version!;
+                }
+
                 var build = packageVersion.Build;
                 if (build >= 10000)
                 {
@@ -53,6 +58,24 @@ public static class AppConfiguration
             return appVersion!;
         }
     }
+    /// <summary>
+    /// Null when the app runs without package identity, or where there are no packages.
+    /// </summary>
+    private static PackageVersion? PackageVersion
+    {
+        get
+        {
+            try
+            {
+                return Package.Current.Id.Version;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+
     public static IEnumerable<Uri> AppProtocols => new Uri[] { new("ms-dornenor:"), new("com.dornenor.app:") };
 
     /// <summary>

@@ -36,18 +36,18 @@ public class JsonStringArrayEnumConverter<TEnum> : JsonConverter<TEnum> where TE
                                                       .Cast<EnumMemberAttribute>()
                                                       .FirstOrDefault();
 
-            // Two members sharing one value make Add throw here, as does an EnumMember value equal
-            // to another member's name.
-            StringToEnum.Add(value.ToString(), value);
+            // Members sharing one value are listed once per name but read as the same name, so
+            // the first entry is kept; an EnumMember value equal to another member's name throws.
+            StringToEnum.TryAdd(value.ToString(), value);
 
             if (memberAttribute?.Value != null)
             {
-                EnumToString.Add(value, memberAttribute.Value);
+                EnumToString.TryAdd(value, memberAttribute.Value);
                 StringToEnum.Add(memberAttribute.Value, value);
             }
             else
             {
-                EnumToString.Add(value, value.ToString());
+                EnumToString.TryAdd(value, value.ToString());
             }
         }
     }

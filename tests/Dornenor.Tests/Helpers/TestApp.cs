@@ -1,0 +1,127 @@
+using Dornenor.Config;
+using Dornenor.Contracts.Dispatchers;
+using Dornenor.Contracts.Entities;
+using Dornenor.Contracts.Loggers;
+using Dornenor.Dispatchers;
+using Dornenor.Loggers;
+using Dornenor.Providers;
+using Dornenor.Serializers;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dornenor.Tests.Helpers;
+
+/// <summary>
+/// The app's container as Program builds it for the main process. The providers whose Boot needs
+/// Windows (the telemetry strategies read the registry, the settings live in the package folder,
+/// the crash handler shows a message box) are left unbooted: the settings are read from a file of
+/// the test's, and the Logger writes to a strategy that records what reaches it.
+/// </summary>
+internal sealed class TestApp : IAsyncDisposable
+{
+    public ServiceProvider Container { get; }
+
+    public RecordingLoggerStrategy Log { get; } = new();
+
+    public string SettingsFile { get; } = Path.Combine(Path.GetTempPath(), $"dornenor-settings-{Guid.NewGuid()}.json");
+
+    public Dispatcher Dispatcher => Get<Dispatcher>();
+
+    public Serializer Serializer => Get<Serializer>();
+
+    private TestApp(ServiceProvider container) => Container = container;
+
+    public static async Task<TestApp> Start()
+    {
+        AppConfiguration.IsMainProcess = true;
+        var providers = ServiceProviderConfiguration.Essential.Concat(ServiceProviderConfiguration.Full).ToArray();
+        var services = new ServiceCollection();
+        foreach (var provider in providers)
+        {
+            provider.Register(services);
+        }
+
+        var app = new TestApp(services.BuildServiceProvider());
+        foreach (var provider in providers.Where(p => p is not (LoggerServiceProvider or UserSettingsServiceProvider or GlobalExceptionHandlerServiceProvider)))
+        {
+            await provider.Boot(app.Container);
+        }
+
+        app.Get<Logger>().Initialize([app.Log]);
+        await UserSettings.Init(app.Serializer, app.Get<Logger>(), app.SettingsFile);
+        return app;
+    }
+
+    public T Get<T>() where T : notnull => Container.GetRequiredService<T>();
+
+    /// <summary>
+    /// A message from the web app, read as MainViewModel reads it.
+    /// </summary>
+    public Task Receive(string json) => Dispatcher.Dispatch(Serializer.Deserialize<IDispatchable>(json)!);
+
+    /// <summary>
+    /// Collects every message of type T that is dispatched from now on.
+    /// </summary>
+    public List<T> Capture<T>() where T : IDispatchable
+    {
+        var captured = new List<T>();
+        Dispatcher.Register<T>((message, _) =>
+        {
+            lock (captured)
+            {
+                captured.Add(message);
+            }
+        });
+        return captured;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Get<Logger>().Flush();
+        await Container.DisposeAsync();
+        File.Delete(SettingsFile);
+    }
+}
+
+/// <summary>
+/// Records what the Logger hands to its strategies.
+/// </summary>
+internal sealed class RecordingLoggerStrategy : ILoggerStrategy
+{
+    private readonly List<(IDispatchable? Obj, IDispatchableContext Context, DateTime Timestamp)> entries = [];
+
+    public bool Enabled => true;
+
+    public IReadOnlyList<(IDispatchable? Obj, IDispatchableContext Context, DateTime Timestamp)> Entries
+    {
+        get
+        {
+            lock (entries)
+            {
+                return [.. entries];
+            }
+        }
+    }
+
+    public void Log(ITelemetryEventMetadata metadata, IDispatchable obj, IDispatchableContext context, IUser user, DateTime timestamp)
+    {
+        lock (entries)
+        {
+            entries.Add((obj, context, timestamp));
+        }
+    }
+
+    public void Log(IDispatchableContext context, IUser user, DateTime timestamp)
+    {
+        lock (entries)
+        {
+            entries.Add((null, context, timestamp));
+        }
+    }
+
+    public void Dispose()
+    {
+    }
+}

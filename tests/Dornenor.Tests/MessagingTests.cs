@@ -1,0 +1,79 @@
+using System.Text.Json;
+using Dornenor.Config;
+using Dornenor.Contracts.Dispatchers;
+using Dornenor.Dispatchers.Strategies;
+using Dornenor.Handlers;
+using Dornenor.Loggers;
+using Dornenor.Messages;
+using Dornenor.Tests.Helpers;
+using Xunit;
+
+namespace Dornenor.Tests;
+
+/// <summary>
+/// The bridge to the web app: JSON in, handlers, replies queued by the web app's status.
+/// </summary>
+public class MessagingTests
+{
+    private const string LaunchOwnProtocol = """{"type":"[Infrastructure] Launch Uri","payload":{"uri":"ms-dornenor:open","targetApp":""}}""";
+
+    [Fact]
+    public async Task WebAppMessageReachesItsHandlerAndTheReplyWaitsForTheWebApp()
+    {
+        await using var app = await TestApp.Start();
+        var replies = app.Capture<LaunchUriFailed>();
+
+        await app.Receive(LaunchOwnProtocol);
+        await app.Get<Logger>().Flush();
+
+        var reply = Assert.Single(replies);
+        Assert.Equal(nameof(LaunchUriError.UriNotAllowed), reply.Payload.Error);
+        var states = app.Log.Entries.Where(e => e.Context.ReferencedMessageId == reply.Id).Select(e => e.Context.State).ToArray();
+        Assert.Contains(State.Queued, states);
+        Assert.DoesNotContain(State.Sent, states);
+    }
+
+    [Fact]
+    public async Task SessionEstablishedRunsItsHandlersInPriorityOrderAndAsksForTheWebAppStatusAgain()
+    {
+        await using var app = await TestApp.Start();
+        await app.Receive(LaunchOwnProtocol);
+        app.Get<AppState>().IsSignInScreenShown = true;
+
+        await app.Receive("""{"type":"[Infrastructure] Web App Session Established"}""");
+        await app.Get<Logger>().Flush();
+
+        Assert.False(app.Get<AppState>().IsSignInScreenShown);
+        var processing = app.Log.Entries.Where(e => e.Context.ReferencedMessageName == typeof(SessionEstablished).FullName).ToArray();
+        var normal = processing.Single(e => e.Context.State == State.Processed && e.Context.Destination == typeof(SessionEstablishedHandler).FullName);
+        var low = processing.Single(e => e.Context.State == State.Processing && e.Context.Destination == typeof(WebAppStatusUpdatedHandler).FullName);
+        Assert.True(normal.Timestamp <= low.Timestamp);
+
+        // Without WebView2 the web app reports no status, so the reply is still held.
+        app.Get<WebAppDispatcher>().Flush();
+        await app.Get<Logger>().Flush();
+        Assert.Contains(app.Log.Entries, e => e.Context.State == State.Flushed && e.Context.ReferencedMessageName == typeof(LaunchUriFailed).FullName);
+    }
+
+    [Fact]
+    public async Task InlineRegistrationStopsWhenItsActionIsCalled()
+    {
+        await using var app = await TestApp.Start();
+        var received = 0;
+        var unsubscribe = app.Dispatcher.Register<UriLaunched>((_, _) => received++);
+
+        await app.Dispatcher.Dispatch(new UriLaunched());
+        unsubscribe();
+        await app.Dispatcher.Dispatch(new UriLaunched());
+
+        Assert.Equal(1, received);
+    }
+
+    [Fact]
+    public async Task MessageThatCannotBeReadThrowsJsonException()
+    {
+        await using var app = await TestApp.Start();
+
+        Assert.ThrowsAny<JsonException>(() => app.Serializer.Deserialize<IDispatchable>("""{"type":"[Infrastructure] Launch Uri","payload":"""));
+    }
+}
