@@ -4,9 +4,12 @@ using Dornenor.Contracts.Entities;
 using Dornenor.Contracts.Loggers;
 using Dornenor.Dispatchers;
 using Dornenor.Loggers;
+using Dornenor.Loggers.Entities;
 using Dornenor.Providers;
 using Dornenor.Serializers;
 using Microsoft.Extensions.DependencyInjection;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,7 +36,11 @@ internal sealed class TestApp : IAsyncDisposable
 
     private TestApp(ServiceProvider container) => Container = container;
 
-    public static async Task<TestApp> Start()
+    /// <summary>
+    /// With telemetry, the Logger's own providers boot too, on a PartAData whose device part is
+    /// left unread (it reads the WebView2 version from the registry).
+    /// </summary>
+    public static async Task<TestApp> Start(bool telemetry = false)
     {
         AppConfiguration.IsMainProcess = true;
         var providers = ServiceProviderConfiguration.Essential.Concat(ServiceProviderConfiguration.Full).ToArray();
@@ -42,19 +49,48 @@ internal sealed class TestApp : IAsyncDisposable
         {
             provider.Register(services);
         }
+        services.AddSingleton(PartADataWithoutRegistry());
 
         var app = new TestApp(services.BuildServiceProvider());
-        foreach (var provider in providers.Where(p => p is not (LoggerServiceProvider or UserSettingsServiceProvider or GlobalExceptionHandlerServiceProvider)))
+        await UserSettings.Init(app.Serializer, app.Get<Logger>(), app.SettingsFile);
+        foreach (var provider in providers.Where(p => p is not (UserSettingsServiceProvider or GlobalExceptionHandlerServiceProvider)
+            && (telemetry || p is not LoggerServiceProvider)))
         {
             await provider.Boot(app.Container);
         }
 
-        app.Get<Logger>().Initialize([app.Log]);
-        await UserSettings.Init(app.Serializer, app.Get<Logger>(), app.SettingsFile);
+        if (!telemetry)
+        {
+            app.Get<Logger>().Initialize([app.Log]);
+        }
         return app;
     }
 
+    private static PartAData PartADataWithoutRegistry()
+    {
+        var partA = (PartAData)RuntimeHelpers.GetUninitializedObject(typeof(PartAData));
+        foreach (var property in new[] { "App", "Session", "Release" })
+        {
+            var field = typeof(PartAData).GetField($"<{property}>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!;
+            field.SetValue(partA, Activator.CreateInstance(field.FieldType, nonPublic: true));
+        }
+        typeof(PartAData).GetField("<Device>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(partA, RuntimeHelpers.GetUninitializedObject(typeof(PartAData.DeviceInfo)));
+        return partA;
+    }
+
     public T Get<T>() where T : notnull => Container.GetRequiredService<T>();
+
+    /// <summary>
+    /// Waits a little for what an async void handler finishes after the awaited call returns.
+    /// </summary>
+    public static async Task Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 50 && !condition(); i++)
+        {
+            await Task.Delay(20);
+        }
+    }
 
     /// <summary>
     /// A message from the web app, read as MainViewModel reads it.
