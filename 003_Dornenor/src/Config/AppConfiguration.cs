@@ -65,6 +65,11 @@ public static class AppConfiguration
     {
         get
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                return null;
+            }
+
             try
             {
                 return Package.Current.Id.Version;
@@ -263,6 +268,11 @@ public static class AppConfiguration
     /// </summary>
     private static string? GetOverride(string key)
     {
+        if (!OperatingSystem.IsWindows())
+        {
+            return null;
+        }
+
         try
         {
             return ApplicationData.Current.LocalSettings.Values.TryGetValue(key, out var value) ? value as string : null;
