@@ -7,6 +7,7 @@ using Dornenor.Loggers;
 using Dornenor.Loggers.Entities;
 using Dornenor.Providers;
 using Dornenor.Serializers;
+using Dornenor.Views;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -19,7 +20,8 @@ namespace Dornenor.Tests.Helpers;
 /// <summary>
 /// The app's container as Program builds it for the main process. The providers whose Boot needs
 /// Windows (the telemetry strategies read the registry, the settings live in the package folder,
-/// the crash handler shows a message box) are left unbooted: the settings are read from a file of
+/// the crash handler shows a message box) are left unbooted, the WinUI application is a bare
+/// instance that is never started: the settings are read from a file of
 /// the test's, and the Logger writes to a strategy that records what reaches it.
 /// </summary>
 internal sealed class TestApp : IAsyncDisposable
@@ -50,6 +52,8 @@ internal sealed class TestApp : IAsyncDisposable
             provider.Register(services);
         }
         services.AddSingleton(PartADataWithoutRegistry());
+        // The WinUI application only exists inside Application.Start; handlers only hand it on.
+        services.AddSingleton((App)RuntimeHelpers.GetUninitializedObject(typeof(App)));
 
         var app = new TestApp(services.BuildServiceProvider());
         await UserSettings.Init(app.Serializer, app.Get<Logger>(), app.SettingsFile);
