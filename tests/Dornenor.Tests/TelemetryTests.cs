@@ -107,10 +107,7 @@ public class TelemetryTests
         Assert.Single(timedOut);
     }
 
-    private static ECSService Ecs(TestApp app, string url) => new(
-        app.Get<Dispatcher>(),
-        new Client(new ClientConfig(new UIVersion(AppConfiguration.AppVersion), [new Uri(url)], Path.Combine(Path.GetTempPath(), $"dornenor-ecs-{Guid.NewGuid()}"), [], app.Get<IEcsTelemetryHost>())),
-        app.Get<ECSConfiguration>());
+    private static ECSService Ecs(TestApp app, string url) => TestApp.Ecs(app.Container, new Uri(url));
 
     /// <summary>
     /// Serves one configuration on 127.0.0.1.

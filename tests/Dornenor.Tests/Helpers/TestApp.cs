@@ -7,6 +7,8 @@ using Dornenor.Loggers;
 using Dornenor.Loggers.Entities;
 using Dornenor.Providers;
 using Dornenor.Serializers;
+using Dornenor.Services;
+using EcsClient;
 using Dornenor.Views;
 using Microsoft.Extensions.DependencyInjection;
 using System.Reflection;
@@ -54,6 +56,8 @@ internal sealed class TestApp : IAsyncDisposable
         services.AddSingleton(PartADataWithoutRegistry());
         // The WinUI application only exists inside Application.Start; handlers only hand it on.
         services.AddSingleton((App)RuntimeHelpers.GetUninitializedObject(typeof(App)));
+        // The ECS client keeps its cache in the package's cache folder; here in a temporary one.
+        services.AddSingleton(c => Ecs(c, AppConfiguration.ECSUrl));
 
         var app = new TestApp(services.BuildServiceProvider());
         await UserSettings.Init(app.Serializer, app.Get<Logger>(), app.SettingsFile);
@@ -69,6 +73,11 @@ internal sealed class TestApp : IAsyncDisposable
         }
         return app;
     }
+
+    public static ECSService Ecs(IServiceProvider container, Uri url) => new(
+        container.GetRequiredService<Dispatcher>(),
+        new Client(new ClientConfig(new UIVersion(AppConfiguration.AppVersion), [url], Path.Combine(Path.GetTempPath(), $"dornenor-ecs-{Guid.NewGuid()}"), [], container.GetRequiredService<IEcsTelemetryHost>())),
+        container.GetRequiredService<ECSConfiguration>());
 
     private static PartAData PartADataWithoutRegistry()
     {

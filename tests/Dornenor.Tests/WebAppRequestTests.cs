@@ -1,0 +1,87 @@
+using Dornenor.Config;
+using Dornenor.Contracts.Entities;
+using Dornenor.Entities;
+using Dornenor.Messages;
+using Dornenor.Tests.Helpers;
+using Microsoft.Identity.Client;
+using Xunit;
+
+namespace Dornenor.Tests;
+
+/// <summary>
+/// Requests of the web app, from their JSON to the reply.
+/// </summary>
+public class WebAppRequestTests
+{
+    private static string LaunchUri(string uri) => $$$"""{"type":"[Infrastructure] Launch Uri","payload":{"uri":"{{{uri}}}","targetApp":""}}""";
+
+    /// <summary>
+    /// A URI that passes the allow-list goes on to Windows' launcher; a scheme with a permitted
+    /// prefix stops before it, for want of a target app.
+    /// </summary>
+    [Fact]
+    public async Task LaunchUriChecksTheUriAgainstTheAllowList()
+    {
+        await using var app = await TestApp.Start();
+        var failures = app.Capture<LaunchUriFailed>();
+
+        await app.Receive(LaunchUri("relative/path"));
+        await app.Receive(LaunchUri("com.dornenor.app:open"));
+        await app.Receive(LaunchUri("file:///c:/windows"));
+        await app.Receive(LaunchUri("ms-settings:privacy"));
+
+        Assert.Equal(
+            [nameof(LaunchUriError.InvalidUri), nameof(LaunchUriError.UriNotAllowed), nameof(LaunchUriError.UriNotAllowed), nameof(LaunchUriError.PackageFamilyNameRequired)],
+            failures.Select(failure => failure.Payload.Error));
+    }
+
+    /// <summary>
+    /// Only local and network paths in Windows' form can be permitted, so here every path ends
+    /// before the permission check.
+    /// </summary>
+    [Fact]
+    public async Task LoadFileOfAPathThatIsNoFileSystemPathFails()
+    {
+        await using var app = await TestApp.Start();
+        var failures = app.Capture<LoadFileFailed>();
+
+        await app.Receive("""{"type":"[Asset] Load File","payload":{"id":"input-1","path":"videos/a.mp4"}}""");
+
+        var failure = Assert.Single(failures);
+        Assert.Equal("PATH_NOT_SUPPORTED", failure.Payload.Error);
+    }
+
+    [Fact]
+    public async Task SignOutIsRejectedForNobodyAndClearsTheSignedInUser()
+    {
+        await using var app = await TestApp.Start();
+        var rejected = app.Capture<SignOutRejected>();
+        var signedOut = app.Capture<SignedOut>();
+        var pages = app.Capture<NavigateToPage>();
+
+        await app.Receive("""{"type":"[Auth] Sign Out"}""");
+        UserSettings.Values.CurrentUser = new User(new AccountId("oid.tid", "oid", AppConfiguration.AzureActiveDirectoryMSATenantId), null!, UserType.Consumer);
+        await app.Receive("""{"type":"[Auth] Sign Out"}""");
+
+        Assert.Single(rejected);
+        Assert.Single(signedOut);
+        Assert.Equal(UserType.None, UserSettings.Values.CurrentUser.Type);
+        Assert.IsType<ViewModels.RouteKeys.SignOutRouteKey>(Assert.Single(pages).RouteKey);
+    }
+
+    /// <summary>
+    /// Without a ready WebView2 the web app can't object, so closing goes ahead.
+    /// </summary>
+    [Fact]
+    public async Task CloseApplicationGoesAheadWhenTheWebAppCannotObject()
+    {
+        await using var app = await TestApp.Start();
+        var initiated = app.Capture<CloseApplicationInitiated>();
+        var suspended = app.Capture<CloseApplicationSuspended>();
+
+        await app.Receive("""{"type":"[Infrastructure] Close Application"}""");
+
+        Assert.Single(initiated);
+        Assert.Empty(suspended);
+    }
+}
