@@ -19,8 +19,6 @@ namespace Dornenor.ViewModels
     [Route(typeof(AppUpdateCheckerRouteKey), InstanceType.Transient)]
     public class AppUpdateCheckerViewModel(IScopedDispatcher dispatcher, ECSConfiguration ecsConfiguration, AppLifecycleLogger lifecycleLogger, WindowService windowService) : AppUpdateStepViewModel(dispatcher, ecsConfiguration, lifecycleLogger, windowService)
     {
-        private bool Disposed;
-
         /// <inheritdoc/>
         public override string Title => ResourceMap.GetValue("Title").ValueAsString;
 
@@ -89,7 +87,8 @@ namespace Dornenor.ViewModels
         /// <inheritdoc/>
         protected override void Dispose(bool cleanManagedResources)
         {
-            if (!Disposed && cleanManagedResources)
+            // Clearing the list makes a second Dispose unsubscribe nothing.
+            if (cleanManagedResources)
             {
                 lock (AnswerActions)
                 {
@@ -98,7 +97,6 @@ namespace Dornenor.ViewModels
                 }
             }
 
-            Disposed = true;
             base.Dispose(cleanManagedResources);
         }
 
