@@ -31,6 +31,16 @@ public static class DispatcherQueueExtensions
     }
 
     /// <summary>
+    /// Runs the function on the queue's thread and completes when its task has completed.
+    /// </summary>
+    public static Task EnqueueAsync(this DispatcherQueue dispatcher, Func<Task> function) =>
+        dispatcher.EnqueueAsync(async () =>
+        {
+            await function().ConfigureAwait(false);
+            return true;
+        });
+
+    /// <summary>
     /// Runs the action on the queue's thread and completes when it has run.
     /// </summary>
     public static Task EnqueueAsync(this DispatcherQueue dispatcher, Action function) =>

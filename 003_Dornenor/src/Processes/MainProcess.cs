@@ -46,8 +46,9 @@ public class MainProcess : IProcess
 			// on this thread.
 			var app = Container.GetRequiredService<App>();
 			// The handler is attached before the first activation runs, so activations that other
-			// instances redirect here still reach the same App.
-			appInstance.Activated += (_, e) => app.OnActivated(e, args);
+			// instances redirect here still reach the same App. They bring their own command line,
+			// so this process's args are not handed on.
+			appInstance.Activated += (_, e) => app.OnActivated(e, null);
 			app.OnActivated(activatedEventArgs, args);
 		});
 	}

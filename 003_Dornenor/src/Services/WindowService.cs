@@ -198,6 +198,17 @@ namespace Dornenor.Services
         }
 
         /// <summary>
+        /// Invokes asynchronous logic on the UI thread and completes when its task has completed.
+        /// Its failures reach the caller, which handles them.
+        /// </summary>
+        /// <param name="callback">The enqueued function.</param>
+        public Task InvokeAsync(Func<Task> callback)
+        {
+            ObjectDisposedException.ThrowIf(DispatcherQueue is null, DispatcherQueue);
+            return this.DispatcherQueue.EnqueueAsync(callback);
+        }
+
+        /// <summary>
         /// Adds the specified result delegate to dispatcher queue.
         /// </summary>
         /// <param name="callback">The result delegate.</param>

@@ -3,8 +3,8 @@ using System.Runtime.InteropServices;
 namespace Dornenor.Utils;
 
 /// <summary>
-/// The Win32 calls the window, its placement, its icon, the error box and the restart after an
-/// update need.
+/// The Win32 calls the window, its placement, its icon, the error box, the restart after an
+/// update and the command line of a redirected launch need.
 /// </summary>
 public static class NativeMethods
 {
@@ -92,4 +92,28 @@ public static class NativeMethods
 
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
     public static extern int RegisterApplicationRestart(string? commandLine, int flags);
+
+    [DllImport("shell32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+    private static extern nint CommandLineToArgvW(string commandLine, out int count);
+
+    [DllImport("kernel32.dll")]
+    private static extern nint LocalFree(nint memory);
+
+    /// <summary>
+    /// Splits a command line the way Windows splits a program's arguments; the first is the program.
+    /// </summary>
+    public static string[] CommandLineToArgs(string commandLine)
+    {
+        var argv = CommandLineToArgvW(commandLine, out var count);
+        if (argv == 0) return [];
+
+        try
+        {
+            return Enumerable.Range(0, count).Select(i => Marshal.PtrToStringUni(Marshal.ReadIntPtr(argv, i * nint.Size))!).ToArray();
+        }
+        finally
+        {
+            LocalFree(argv);
+        }
+    }
 }

@@ -494,7 +494,8 @@ namespace Dornenor.ViewModels
 
                 await Dispatcher.Dispatch(message).ConfigureAwait(false);
             }
-            catch (JsonException e1)
+            // An unknown or missing "type" reads as IDispatchable itself, which cannot be made.
+            catch (Exception e1) when (e1 is JsonException or NotSupportedException)
             {
                 await Dispatcher.Dispatch(new ReceiveMessageFailed(e1)).ConfigureAwait(false);
             }

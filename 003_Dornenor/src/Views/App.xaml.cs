@@ -1,7 +1,9 @@
 using Dornenor.Dispatchers;
+using Dornenor.ExceptionHandlers;
 using Dornenor.Loggers;
 using Dornenor.Messages;
 using Dornenor.Services;
+using Dornenor.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Xaml;
 using Microsoft.Windows.AppLifecycle;
@@ -29,6 +31,9 @@ public sealed partial class App : Application
     public App(Dispatcher dispatcher, AppLifecycleLogger lifecycleLogger, WindowService windowService, IServiceProvider container)
     {
         InitializeComponent();
+        // Exceptions on the UI thread, those of async void handlers among them, are logged and shown
+        // before WinUI ends the app.
+        UnhandledException += (_, e) => container.GetRequiredService<GlobalExceptionHandler>().HandleCriticalException(e.Exception);
 
         DornenorDispatcher = dispatcher;
         LifecycleLogger = lifecycleLogger;
@@ -42,11 +47,16 @@ public sealed partial class App : Application
         await DornenorDispatcher.Dispatch(ToMessage(activationArgs, args)).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// The first activation comes with this process's arguments; a redirected one comes without
+    /// (null) and brings its own command line, the program's path first.
+    /// </summary>
     private static Message ToMessage(AppActivationArguments activationArgs, IEnumerable<string> args) => activationArgs?.Data switch
     {
         IFileActivatedEventArgs file => new FileActivated(file.Verb, file.Files),
         IProtocolActivatedEventArgs protocol => new ProtocolActivated(protocol.Uri),
-        _ when args.Any() => new CommandLineActivated(args),
+        ILaunchActivatedEventArgs launch when args is null => ToMessage(null, NativeMethods.CommandLineToArgs(launch.Arguments).Skip(1)),
+        _ when args?.Any() == true => new CommandLineActivated(args),
         _ => new LaunchActivated(),
     };
 
