@@ -115,7 +115,11 @@ public class Client : IDisposable
         fetches = new();
         userId = null;
         ConfigurationSnapshot = new EcsConfiguration(DateTimeOffset.MinValue, []);
-        File.Delete(CacheFile);
+        // A cache never written (its folder may not exist yet) has nothing to delete.
+        if (File.Exists(CacheFile))
+        {
+            File.Delete(CacheFile);
+        }
     }
 
     private async Task Fetch(CancellationToken token)

@@ -2,10 +2,13 @@ using System.Text.Json;
 using Dornenor.Config;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Dispatchers.Strategies;
+using Dornenor.Facades;
 using Dornenor.Handlers;
 using Dornenor.Loggers;
 using Dornenor.Messages;
+using Dornenor.Services;
 using Dornenor.Tests.Helpers;
+using Windows.Services.Store;
 using Xunit;
 
 namespace Dornenor.Tests;
@@ -53,6 +56,43 @@ public class MessagingTests
         app.Get<WebAppDispatcher>().Flush();
         await app.Get<Logger>().Flush();
         Assert.Contains(app.Log.Entries, e => e.Context.State == State.Flushed && e.Context.ReferencedMessageName == typeof(LaunchUriFailed).FullName);
+    }
+
+    [Fact]
+    public async Task RepliesDispatchedTogetherArePostedOnceEach()
+    {
+        await using var app = await TestApp.Start();
+        var webApp = new SessionEstablishedWebApp(app);
+        var dispatcher = new WebAppDispatcher(app.Serializer, app.Get<Logger>(), webApp);
+
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(i => dispatcher.Dispatch(new UpdateProgressChanged(StorePackageUpdateState.Downloading, i / 8.0), "test")));
+        await TestApp.Eventually(() => webApp.Posted.Count >= 8);
+        await Task.Delay(200);
+
+        Assert.Equal(8, webApp.Posted.Distinct().Count());
+        Assert.Equal(8, webApp.Posted.Count);
+    }
+
+    /// <summary>
+    /// The boundary of WebView2: a web app whose session is established, which takes its messages
+    /// a little at a time.
+    /// </summary>
+    private sealed class SessionEstablishedWebApp(TestApp app) : WebView2Facade(app.Get<WebView2Service>(), app.Get<WebView2CDPFacade>())
+    {
+        public List<string> Posted { get; } = [];
+
+        public override Task<bool> IsReady() => Task.FromResult(true);
+
+        public override Task<string> ExecuteScriptAsync(string javaScript) => Task.FromResult("\"SessionEstablished\"");
+
+        public override async Task PostWebMessageAsJson(string message)
+        {
+            await Task.Delay(10);
+            lock (Posted)
+            {
+                Posted.Add(message);
+            }
+        }
     }
 
     [Fact]

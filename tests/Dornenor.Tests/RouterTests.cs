@@ -55,6 +55,26 @@ public class RouterTests
             page => Assert.IsType<DependenciesInstallerRouteKey>(Assert.IsType<AppInitRouteKey>(page.RouteKey).Child));
     }
 
+    [Fact]
+    public async Task UpdatePageDisposesItsStepWhichThenNoLongerAnswers()
+    {
+        await using var app = await TestApp.Start();
+        app.Get<ECSConfiguration>().Update(new NoMinimumVersion(), "subject");
+        UserSettings.Values.UpdateInfo = null;
+        var page = app.Get<AppUpdateViewModel>();
+        page.SetScope(new NavigateToPage(new AppUpdateRouteKey()));
+        Assert.True(page.Prepare(new AppUpdateRouteKey()));
+        // The check is answered below, so the Store is not asked.
+        UserSettings.Values.UpdateInfo = new UpdateInfo(AppConfiguration.AppVersion, false, DateTime.UtcNow.AddDays(1));
+        page.Initialize();
+        var pages = app.Capture<NavigateToPage>();
+
+        page.Dispose();
+        await app.Dispatcher.Dispatch(new CheckUpdateFailed(new InvalidOperationException()));
+
+        Assert.Empty(pages);
+    }
+
     /// <summary>
     /// Feature flags that lower the minimum app version below any version.
     /// </summary>

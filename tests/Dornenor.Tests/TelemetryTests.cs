@@ -55,6 +55,19 @@ public class TelemetryTests
     }
 
     [Fact]
+    public async Task EventWhileNobodyIsSignedInGoesToTheCommercialStrategy()
+    {
+        await using var app = await TestApp.Start(telemetry: true);
+        UserSettings.Values.IsMeteredConnectionUsageAllowed = true;
+        UserSettings.Values.CurrentUser = new User();
+
+        app.Get<Logger>().Log(new UriLaunched());
+
+        Assert.Contains("\"collector\":\"Public\"", Assert.Single(await Events(app, nameof(UriLaunched))));
+        Assert.Equal("""["None"]""", app.Serializer.Serialize((object)UserSettings.Values.CurrentUser.Type));
+    }
+
+    [Fact]
     public async Task DispatchLeavesItsLogHistoryAndAnExceptionItsAstrayHistory()
     {
         await using var app = await TestApp.Start(telemetry: true);
@@ -92,8 +105,11 @@ public class TelemetryTests
         Assert.IsType<AppUpdatePendingRouteKey>(Assert.IsType<AppUpdateRouteKey>(Assert.Single(pages).RouteKey).Child);
     }
 
+    /// <summary>
+    /// The retry signs the client out first, while no configuration was ever cached.
+    /// </summary>
     [Fact]
-    public async Task RefreshWithoutAnAnswerTimesOut()
+    public async Task RefreshWithoutAnAnswerTimesOutAndCanBeRetried()
     {
         await using var app = await TestApp.Start();
         using var silent = new TcpListener(IPAddress.Loopback, 0);
@@ -102,9 +118,10 @@ public class TelemetryTests
         var timedOut = app.Capture<RefreshFeatureFlagsTimedOut>();
 
         Assert.False(await ecs.Refresh(300));
+        Assert.False(await ecs.Refresh(300));
 
-        await TestApp.Eventually(() => timedOut.Count > 0);
-        Assert.Single(timedOut);
+        await TestApp.Eventually(() => timedOut.Count == 2);
+        Assert.Equal(2, timedOut.Count);
     }
 
     private static ECSService Ecs(TestApp app, string url) => TestApp.Ecs(app.Container, new Uri(url));

@@ -5,7 +5,8 @@ using System.Threading.Tasks;
 namespace Dornenor.Facades
 {
     /// <summary>
-    /// Narrow view of WebView2Service that forwards calls and re-raises the ready event.
+    /// Narrow view of WebView2Service that forwards calls and re-raises the ready event. What reaches
+    /// the web app can be overridden, so the dispatcher runs without a WebView2 too.
     /// </summary>
     public class WebView2Facade
     {
@@ -15,7 +16,7 @@ namespace Dornenor.Facades
 
         private WebView2Service WebView2 { get; }
 
-        public async Task<bool> IsReady() => await WebView2.IsReady().ConfigureAwait(false);
+        public virtual async Task<bool> IsReady() => await WebView2.IsReady().ConfigureAwait(false);
 
         public WebView2Facade(WebView2Service webView2, WebView2CDPFacade cdp)
         {
@@ -27,9 +28,9 @@ namespace Dornenor.Facades
             webView2.OnWebView2Ready += (sender, e) => OnWebView2Ready?.Invoke(sender, e);
         }
 
-        public async Task PostWebMessageAsJson(string message) => await WebView2.PostWebMessageAsJson(message).ConfigureAwait(false);
+        public virtual async Task PostWebMessageAsJson(string message) => await WebView2.PostWebMessageAsJson(message).ConfigureAwait(false);
 
-        public Task<string> ExecuteScriptAsync(string javaScript) => WebView2.ExecuteScriptAsync(javaScript);
+        public virtual Task<string> ExecuteScriptAsync(string javaScript) => WebView2.ExecuteScriptAsync(javaScript);
 
         public Task<string> CallDevToolsProtocolMethodAsync(string methodName, string parametersAsJson) => WebView2.CallDevToolsProtocolMethodAsync(methodName, parametersAsJson);
     }

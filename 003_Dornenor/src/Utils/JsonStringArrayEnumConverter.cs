@@ -93,7 +93,8 @@ public class JsonStringArrayEnumConverter<TEnum> : JsonConverter<TEnum> where TE
     {
         writer.WriteStartArray();
 
-        foreach (TEnum opt in this.EnumValues)
+        // Each value once, under the name kept for it: members that share a value are one entry.
+        foreach (TEnum opt in this.EnumToString.Keys)
         {
             // HasFlag is true for a zero member on any value, so zero is written only when the
             // whole value is zero, giving [] or ["None"] rather than a stray entry.

@@ -101,6 +101,10 @@ namespace Dornenor.ViewModels
         /// <inheritdoc/>
         protected override void Dispose(bool cleanManagedResources)
         {
+            if (cleanManagedResources)
+            {
+                activeViewModel?.Dispose();
+            }
         }
 
         private bool PrepareChildViewModel(IComponentRouteKey<AppUpdateRouteKey> routeKey)

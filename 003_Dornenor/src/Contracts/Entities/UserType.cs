@@ -1,7 +1,8 @@
 namespace Dornenor.Contracts.Entities;
 
 /// <summary>
-/// The kind of the signed-in user; None, Unknown and Anonymous all mean nobody is signed in.
+/// The kind of the signed-in user; None, Unknown, Anonymous and Personal all mean nobody is signed
+/// in.
 /// </summary>
 [Flags]
 public enum UserType
@@ -9,9 +10,9 @@ public enum UserType
     None = 0,
     Unknown = None,
     Anonymous = None,
+    Personal = None,
     Consumer = 1,
     Commercial = 2,
-    Personal = 4,
     EUDB = 8,
     GCC = 16,
 }

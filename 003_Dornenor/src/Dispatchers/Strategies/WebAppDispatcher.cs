@@ -137,27 +137,23 @@ public partial class WebAppDispatcher : IDispatcherStrategy
     }
     private async void DispatchQueuedMessages(DispatchAfterStatus status)
     {
-        Task[] tasks = [];
+        WebAppMessage[] messages;
 
         lock (QueuedMessages[status])
         {
-            // Snapshots the list inside the lock. The tasks start here, but each one takes the
-            // same lock again only after its send returns.
-            tasks = [.. QueuedMessages[status].ToArray().Select(async (message) =>
-            {
-                // A message is removed only after it has been posted; failed messages stay queued
-                // for the next drain.
-                if (await DispatchToWebApp(message).ConfigureAwait(false))
-                {
-                    lock (QueuedMessages[status])
-                    {
-                        QueuedMessages[status].Remove(message);
-                    }
-                }
-            })];
+            // The messages are taken out of the queue inside the lock, so a drain that overlaps
+            // this one does not post them again.
+            messages = [.. QueuedMessages[status]];
+            QueuedMessages[status].Clear();
         }
 
-        await Task.WhenAll(tasks).ConfigureAwait(false);
+        var posted = await Task.WhenAll(messages.Select(DispatchToWebApp)).ConfigureAwait(false);
+
+        lock (QueuedMessages[status])
+        {
+            // Failed messages go back to the front of the queue for the next drain.
+            QueuedMessages[status].InsertRange(0, messages.Where((_, i) => !posted[i]));
+        }
     }
     private async Task<bool> DispatchToWebApp(WebAppMessage message)
     {
