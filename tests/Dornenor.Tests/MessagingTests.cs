@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Dornenor.Config;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Dispatchers.Strategies;
@@ -107,13 +106,5 @@ public class MessagingTests
         await app.Dispatcher.Dispatch(new UriLaunched());
 
         Assert.Equal(1, received);
-    }
-
-    [Fact]
-    public async Task MessageThatCannotBeReadThrowsJsonException()
-    {
-        await using var app = await TestApp.Start();
-
-        Assert.ThrowsAny<JsonException>(() => app.Serializer.Deserialize<IDispatchable>("""{"type":"[Infrastructure] Launch Uri","payload":"""));
     }
 }

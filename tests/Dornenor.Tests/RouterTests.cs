@@ -136,10 +136,13 @@ public class RouterTests
         page.SetScope(new NavigateToPage(new WebView2RuntimeNotFoundRouteKey()));
         Assert.True(page.Prepare(new WebView2RuntimeNotFoundRouteKey()));
 
+        var closes = app.Capture<CloseApplication>();
         page.PrimaryCommand.Execute(null);
-        await TestApp.Eventually(() => pages.Count > 0);
+        page.SecondaryCommand.Execute(null);
+        await TestApp.Eventually(() => pages.Count > 0 && closes.Count > 0);
 
         Assert.IsType<DependenciesInstallerRouteKey>(Assert.IsType<AppInitRouteKey>(Assert.Single(pages).RouteKey).Child);
+        Assert.Single(closes);
     }
 
     [Fact]

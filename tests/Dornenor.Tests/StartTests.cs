@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Reflection;
 using Dornenor.Config;
 using Dornenor.Contracts.Dispatchers;
 using Dornenor.Contracts.Entities;
@@ -29,9 +30,9 @@ public class StartTests
         var registered = app.Get<IServiceProviderIsService>();
         Assert.All(ReflectionRegistry.AllHandlerTypes.Values.SelectMany(types => types), handlerType => Assert.True(registered.IsService(handlerType)));
         Assert.Contains(typeof(Handlers.LaunchDevToolHandler), ReflectionRegistry.AllHandlerTypes[typeof(Messages.LaunchDevTool)]);
-        Assert.NotNull(app.Get<Dispatcher>());
         Assert.IsType<ScopedDispatcher>(app.Get<IScopedDispatcher>());
-        Assert.NotNull(app.Get<WebAppDispatcher>());
+        var strategies = typeof(Dispatcher).GetProperty("Strategies", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(app.Dispatcher);
+        Assert.Equal([app.Get<InlineDispatcher>(), app.Get<InternalDispatcher>(), app.Get<WebAppDispatcher>()], (IEnumerable<IDispatcherStrategy>)strategies!);
     }
 
     [Fact]

@@ -17,7 +17,8 @@ public class WebAppRequestTests
 
     /// <summary>
     /// A URI that passes the allow-list goes on to Windows' launcher; a scheme with a permitted
-    /// prefix stops before it, for want of a target app.
+    /// prefix stops before it, for want of a target app. The app's own schemes are in
+    /// MessagingTests.
     /// </summary>
     [Fact]
     public async Task LaunchUriChecksTheUriAgainstTheAllowList()
@@ -26,13 +27,42 @@ public class WebAppRequestTests
         var failures = app.Capture<LaunchUriFailed>();
 
         await app.Receive(LaunchUri("relative/path"));
-        await app.Receive(LaunchUri("com.dornenor.app:open"));
         await app.Receive(LaunchUri("file:///c:/windows"));
         await app.Receive(LaunchUri("ms-settings:privacy"));
 
         Assert.Equal(
-            [nameof(LaunchUriError.InvalidUri), nameof(LaunchUriError.UriNotAllowed), nameof(LaunchUriError.UriNotAllowed), nameof(LaunchUriError.PackageFamilyNameRequired)],
+            [nameof(LaunchUriError.InvalidUri), nameof(LaunchUriError.UriNotAllowed), nameof(LaunchUriError.PackageFamilyNameRequired)],
             failures.Select(failure => failure.Payload.Error));
+    }
+
+    /// <summary>
+    /// The sign-in client is built with the client id a real install fills in.
+    /// </summary>
+    [Fact]
+    public async Task DelegatedTokenWhileNobodyIsSignedInFailsAndTheReplyWaitsForTheWebApp()
+    {
+        using var clientId = TestApp.Setting("AAD_CLIENT_ID", "00000000-0000-0000-0000-000000000001");
+        await using var app = await TestApp.Start();
+        var failures = app.Capture<AcquireDelegatedTokenFailed>();
+
+        await app.Receive("""{"type":"[Auth] Acquire Delegated token","payload":{"id":"request-1","scopes":["files.read"]}}""");
+        await app.Get<Loggers.Logger>().Flush();
+
+        var failure = Assert.Single(failures);
+        Assert.Equal("request-1", failure.Payload.MessageId);
+        Assert.Contains(app.Log.Entries, e => e.Context.ReferencedMessageId == failure.Id && e.Context.State == Contracts.Dispatchers.State.Queued);
+    }
+
+    [Fact]
+    public async Task DevToolIsRejectedInProduction()
+    {
+        using var production = TestApp.Setting("APP_ENV", "Production");
+        await using var app = await TestApp.Start();
+        var rejected = app.Capture<LaunchDevToolRejected>();
+
+        await app.Receive("""{"type":"[Infrastructure] Launch Dornenor DevTool"}""");
+
+        Assert.Single(rejected);
     }
 
     /// <summary>

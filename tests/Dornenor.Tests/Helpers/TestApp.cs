@@ -11,6 +11,7 @@ using Dornenor.Services;
 using EcsClient;
 using Dornenor.Views;
 using Microsoft.Extensions.DependencyInjection;
+using System.Configuration;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Xunit;
@@ -93,6 +94,30 @@ internal sealed class TestApp : IAsyncDisposable
     }
 
     public T Get<T>() where T : notnull => Container.GetRequiredService<T>();
+
+    /// <summary>
+    /// Sets an app setting in the test host's copy of App.config, as a real install would have it,
+    /// until the result is disposed.
+    /// </summary>
+    public static IDisposable Setting(string key, string value)
+    {
+        var old = ConfigurationManager.AppSettings[key]!;
+        Write(key, value);
+        return new Restore(() => Write(key, old));
+
+        static void Write(string key, string value)
+        {
+            var configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            configuration.AppSettings.Settings[key].Value = value;
+            configuration.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+    }
+
+    private sealed class Restore(Action restore) : IDisposable
+    {
+        public void Dispose() => restore();
+    }
 
     /// <summary>
     /// Waits a little for what an async void handler finishes after the awaited call returns.
