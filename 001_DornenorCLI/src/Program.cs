@@ -74,16 +74,16 @@ namespace Dornenor.CLI
 
         private static void LaunchDornenor(string[] args = null)
         {
-            var startInfo = new ProcessStartInfo
-            {
-                FileName = DornenorExe,
-                Arguments = string.Join(" ", (args ?? Array.Empty<string>()).Select(arg => $"\"{arg}\""))
-            };
+            // Each argument is handed on as it is, whatever quotes or backslashes it holds.
+            var startInfo = new ProcessStartInfo(DornenorExe, args ?? Array.Empty<string>());
+
+            // Read before the start, since the new instance takes the mutex itself.
+            var isDornenorRunning = IsDornenorRunning;
 
             using var process = Process.Start(startInfo);
 
             // Directly wait for exit when Dornenor is already running
-            if (IsDornenorRunning)
+            if (isDornenorRunning)
             {
                 process.WaitForExit();
                 return;
