@@ -22,9 +22,9 @@ namespace Microsoft.Apps.MediaFeaturesInformation
         {
             get
             {
-                var smbios = new SMBIOS();
                 try
                 {
+                    var smbios = new SMBIOS();
                     // The Lenovo-specific checks run only after the manufacturer string matches,
                     // so the registry is never read on other machines.
                     if (IsManufacturerLenovo(smbios))
