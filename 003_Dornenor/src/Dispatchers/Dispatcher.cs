@@ -90,7 +90,7 @@ public class Dispatcher
         {
             handler(message, dispatcher, done);
             return Task.CompletedTask;
-        }, ToSource(memberName, fileName, lineNumber));
+        }, memberName, fileName, lineNumber);
     }
     
     public Action Register<TMessage>(Action<TMessage, IScopedDispatcher> handler, [CallerMemberName] string memberName = "", [CallerFilePath] string fileName = "", [CallerLineNumber] int lineNumber = 0) where TMessage : IDispatchable

@@ -16,7 +16,7 @@ namespace Dornenor.Messages;
 public class AstrayHistory : IAstrayContext
 {
     [Log("The ID of the message.")]
-    public Guid Id { get; }
+    public Guid Id { get; } = Guid.NewGuid();
 
     [Log("The followed dispatchable.")]
     public IDispatchableTrace Scope { get; }
