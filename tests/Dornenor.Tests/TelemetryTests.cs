@@ -76,9 +76,14 @@ public class TelemetryTests
 
         await app.Dispatcher.Dispatch(new UriLaunched());
         app.Get<Logger>().Log(new InvalidOperationException("boom"));
+        app.Get<Logger>().Log("Launching application");
 
-        Assert.Contains(await Events(app, nameof(LogHistory)), e => e.Contains("\"Message.Data.State\":\"Dispatched\"") && e.Contains(typeof(UriLaunched).FullName!));
+        var histories = await Events(app, nameof(LogHistory));
+        Assert.Contains(histories, e => e.Contains("\"Message.Data.State\":\"Dispatched\"") && e.Contains(typeof(UriLaunched).FullName!));
         Assert.Contains(await Events(app, nameof(AstrayHistory)), e => e.Contains("\"Message.Data.Exception.ClassName\":\"InvalidOperationException\""));
+        Assert.Contains(await Events(app, nameof(Checkpoint)), e => e.Contains("\"Message.Data.Description\":\"Launching application\""));
+        // Each record has an id of its own.
+        Assert.DoesNotContain(histories, e => e.Contains($"\"Message.Data.Id\":\"{Guid.Empty}\""));
     }
 
     [Fact]

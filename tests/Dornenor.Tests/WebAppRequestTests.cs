@@ -51,6 +51,10 @@ public class WebAppRequestTests
         var failure = Assert.Single(failures);
         Assert.Equal("request-1", failure.Payload.MessageId);
         Assert.Contains(app.Log.Entries, e => e.Context.ReferencedMessageId == failure.Id && e.Context.State == Contracts.Dispatchers.State.Queued);
+
+        // The canceled reply, whose "retryable" has no setter, reads back as it was written.
+        var canceled = app.Serializer.Serialize(new AcquireDelegatedTokenCanceled("request-1", null!));
+        Assert.Equal("request-1", Assert.IsType<AcquireDelegatedTokenCanceled>(app.Serializer.Deserialize<Contracts.Dispatchers.IDispatchable>(canceled)).Payload.MessageId);
     }
 
     [Fact]

@@ -146,7 +146,7 @@ public class FileInfo : IOpenable, ISerializable
 
         try
         {
-            return GetHashCode() == other.GetHashCode();
+            return Path == other.Path;
         }
         catch (Exception)
         {

@@ -28,6 +28,11 @@ namespace Dornenor.Handlers
 
         private Serializer Serializer { get; }
 
+        /// <summary>
+        /// Ends the listener of the linking under way, if any.
+        /// </summary>
+        private static Action? StopListening;
+
         public LinkWithGoogleHandler(IScopedDispatcher dispatcher, Logger logger, Serializer serializer)
             : base(dispatcher, logger)
         {
@@ -37,10 +42,13 @@ namespace Dornenor.Handlers
         /// <inheritdoc/>
         public async override Task Handle(LinkWithGoogle message)
         {
-            // The listener stays registered until a matching activation arrives; unrelated
-            // activations return early without calling done.
-            Dispatcher
-                .Register<ProtocolActivated>(async (ProtocolActivated msg, IScopedDispatcher dispatcher, Action done) => {
+            // The listener stays registered until a matching activation arrives, the browser fails
+            // to open or linking starts again; unrelated activations return early without calling
+            // done.
+            StopListening?.Invoke();
+            Action done = null;
+            done = StopListening = Dispatcher
+                .Register<ProtocolActivated>(async (ProtocolActivated msg, IScopedDispatcher dispatcher) => {
                     // Ignore when
                     // 1 - The target URI doesn't match any of our redirect URLs
                     if (ValidRedirectUrls.All(url => url.GetLeftPart(UriPartial.Path) != msg.TargetUri.GetLeftPart(UriPartial.Path)))
@@ -102,6 +110,7 @@ namespace Dornenor.Handlers
 
             if (!result)
             {
+                done();
                 await Dispatcher
                     .Dispatch(new LinkWithGoogleFailed("GOOGLE_FAILED_TO_OPEN_OAUTH_WINDOW"))
                     .ConfigureAwait(false);

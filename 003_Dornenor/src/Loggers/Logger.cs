@@ -43,7 +43,7 @@ public class Logger : IAsyncDisposable, IDisposable
         [CallerFilePath] string fileName = "",
         [CallerLineNumber] int lineNumber = 0)
     {
-        var checkpoint = new Messages.Checkpoint();
+        var checkpoint = new Messages.Checkpoint(message);
         Log(checkpoint, new Entities.DispatchableContext(checkpoint, ToSource(memberName, fileName, lineNumber)));
     }
 
@@ -120,8 +120,8 @@ public class Logger : IAsyncDisposable, IDisposable
 
         lock (BackgroundThreads)
         {
-            // Threads are kept so that a flush can join them; the list is never emptied, so it
-            // grows with every event.
+            // Threads are kept so that a flush can join them; finished ones are dropped.
+            BackgroundThreads.RemoveAll(running => running.ThreadState.HasFlag(ThreadState.Stopped));
             BackgroundThreads.Add(thread);
         }
 

@@ -5,7 +5,7 @@ using Dornenor.Serializers.Attributes;
 namespace Dornenor.Messages;
 
 /// <summary>
-/// Marks that a point in the code was reached at runtime. It carries nothing but its type.
+/// Marks that a point in the code was reached at runtime, with the text that names it.
 /// </summary>
 [Event("When a checkpoint in the code was hit in runtime", DiagnosticLevel.Optional,
     DataClassification.ProductServicePerformance,
@@ -13,5 +13,11 @@ namespace Dornenor.Messages;
 [JsonDiscriminator("[Infrastructure] Checkpoint")]
 public sealed class Checkpoint : Message
 {
+    [Log("What was reached.")]
+    public string Description { get; }
 
+    public Checkpoint(string description)
+    {
+        Description = description;
+    }
 }

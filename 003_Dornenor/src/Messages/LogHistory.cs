@@ -14,11 +14,8 @@ namespace Dornenor.Messages
     [JsonDiscriminator("[Infrastructure] Log History")]
     public sealed class LogHistory : DispatchableContext, IDispatchable
     {
-        /// <summary>
-        /// No assignment here, so the value is Guid.Empty.
-        /// </summary>
         [Log("The ID of the message.", DataTag.SystemMetadata, null, LogFieldTypeFormat.Raw)]
-        public Guid Id { get; }
+        public Guid Id { get; } = Guid.NewGuid();
 
         public LogHistory(IDispatchableContext context) : base(context)
         {

@@ -386,7 +386,8 @@ namespace Dornenor.Serializers
                         property.GetCustomAttribute<JsonPropertyNameAttribute>()?.Name ?? property.Name);
 
                     jsonPropertyInfo.Get = property.GetValue;
-                    jsonPropertyInfo.Set = property.SetValue;
+                    // A getter-only property is written but not read back.
+                    jsonPropertyInfo.Set = property.CanWrite ? property.SetValue : null;
 
                     jsonTypeInfo.Properties.Add(jsonPropertyInfo);
                 }

@@ -158,16 +158,8 @@ namespace Dornenor.Services
                 await Dispatcher.Dispatch(new SignIn(user)).ConfigureAwait(false);
 
                 // Completes with the sign-in result, or throws on cancellation, which clears the
-                // pending registrations.
-                var result = await promise.Task.ConfigureAwait(false);
-                if (!result && signOutWhenFailed)
-                {
-                    await SignOut(signOutWhenFailed, cancellationToken).ConfigureAwait(false);
-                }
-                else
-                {
-                    await Schedule(signOutWhenFailed, cancellationToken).ConfigureAwait(false);
-                }
+                // pending registrations. The handlers above schedule again or sign out.
+                await promise.Task.ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {

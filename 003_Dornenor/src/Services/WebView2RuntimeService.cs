@@ -150,17 +150,18 @@ namespace Dornenor.Services
 
                 // The "runas" verb asks for elevation through the shell when the process starts.
                 startInfo.Verb = "runas";
+                startInfo.UseShellExecute = true;
             }
 
             // Waiting for the installer to exit blocks a thread, so the wait runs on the thread
             // pool instead of the caller's thread.
             await Task.Run(() =>
             {
-                // Process.Start can return null when no new process is started, and then
-                // WaitForExit would throw a NullReferenceException.
+                // Process.Start can return null when no new process is started; there is then
+                // nothing to wait for.
                 using (Process process = Process.Start(startInfo))
                 {
-                    process.WaitForExit();
+                    process?.WaitForExit();
                 }
             }).ConfigureAwait(false);
         }

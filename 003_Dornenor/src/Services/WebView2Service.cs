@@ -96,7 +96,7 @@ namespace Dornenor.Services
                 {
                     // Runs on the UI thread, and the awaited script result is passed back through
                     // the dispatcher task.
-                    return await this.WebView2?.ExecuteScriptAsync(javaScript);
+                    return this.WebView2 is null ? null : await this.WebView2.ExecuteScriptAsync(javaScript);
                 }).ConfigureAwait(false);
         }
 
@@ -111,9 +111,10 @@ namespace Dornenor.Services
             return await this.WindowService.InvokeAsync(
                 async () =>
                 {
-                    // The result is the protocol method's return value as a JSON string, and
-                    // InvokeAsync yields the default (null) if dispatching fails.
-                    return await this.WebView2?.CoreWebView2?.CallDevToolsProtocolMethodAsync(methodName, parametersAsJson);
+                    // The result is the protocol method's return value as a JSON string. It is null
+                    // without a control or its core, and InvokeAsync yields the default (null) if
+                    // dispatching fails.
+                    return this.WebView2?.CoreWebView2 is { } core ? await core.CallDevToolsProtocolMethodAsync(methodName, parametersAsJson) : null;
                 }).ConfigureAwait(false);
         }
     }

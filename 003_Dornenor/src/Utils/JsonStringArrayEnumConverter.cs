@@ -100,7 +100,7 @@ public class JsonStringArrayEnumConverter<TEnum> : JsonConverter<TEnum> where TE
             // whole value is zero, giving [] or ["None"] rather than a stray entry.
             if (value.HasFlag(opt))
             {
-                if (Convert.ToInt32(opt, CultureInfo.InvariantCulture) != 0 || value.Equals(opt))
+                if (!opt.Equals(default(TEnum)) || value.Equals(opt))
                 {
                     writer.WriteStringValue(this.EnumToString[opt]);
                 }

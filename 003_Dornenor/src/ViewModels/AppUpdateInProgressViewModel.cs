@@ -100,12 +100,15 @@ namespace Dornenor.ViewModels
 
         /// <summary>
         /// The handlers are registered before CancelUpdate is dispatched, so a reply sent back
-        /// straight away is not missed.
+        /// straight away is not missed. From here on they alone answer the install's outcome, and
+        /// a second press replaces them.
         /// </summary>
         private async void Cancel()
         {
+            UnsubscribeInstallUpdateActions();
             lock (CancelUpdateActions)
             {
+                UnsubscribeCancelUpdateActions();
                 CancelUpdateActions.Add(Dispatcher.Register<UpdateCancelled>((message, dispatcher) =>
                 {
                     // A forced update cannot be skipped. A cancelled install closes the app

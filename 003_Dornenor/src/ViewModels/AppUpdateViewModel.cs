@@ -104,6 +104,11 @@ namespace Dornenor.ViewModels
             if (cleanManagedResources)
             {
                 activeViewModel?.Dispose();
+                // A step prepared but not yet made active is this page's too.
+                if (Candidate != activeViewModel)
+                {
+                    Candidate?.Dispose();
+                }
             }
         }
 

@@ -316,12 +316,11 @@ namespace Dornenor.ViewModels
                 Fragment = null,
             };
 
-            // The path is always taken from WebAppUrl, not the input, so any URL on the same host
-            // and port matches; e.g. "/app/index.html" becomes "/app".
-            var idx = this.WebAppUrl.AbsolutePath.LastIndexOf('/');
+            // The path is cut to its parent directory; e.g. "/app/index.html" becomes "/app".
+            var idx = uri.AbsolutePath.LastIndexOf('/');
             if (idx >= 0)
             {
-                output.Path = this.WebAppUrl.AbsolutePath.Substring(0, idx);
+                output.Path = uri.AbsolutePath.Substring(0, idx);
             }
 
             return output.Uri;

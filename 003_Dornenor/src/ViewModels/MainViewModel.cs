@@ -249,8 +249,9 @@ namespace Dornenor.ViewModels
                 })
                 .ConfigureAwait(false);
 
-                // Closing the control ends the browser process for this view.
-                WebView2.Close();
+                // Closing the control ends the browser process for this view. The control is closed
+                // on the UI thread, like every other use of it.
+                await WindowService.InvokeAsync(() => WebView2.Close()).ConfigureAwait(false);
             }
             catch (Exception e) when (e is ObjectDisposedException or InvalidOperationException or TaskCanceledException)
             {

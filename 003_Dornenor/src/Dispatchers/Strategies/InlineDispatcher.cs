@@ -40,8 +40,12 @@ public class InlineDispatcher : IDispatcherStrategy
             if (type.IsAssignableFrom(message.GetType()))
             {
                 // Builds a new list instead of holding the registry's own list, so a handler that
-                // removes itself while running does not change the set being iterated.
-                handlers = [.. handlers, .. Registry[type]];
+                // removes itself while running does not change the set being iterated. The copy is
+                // taken under the list's lock, as are Add and Remove.
+                lock (Registry[type])
+                {
+                    handlers = [.. handlers, .. Registry[type]];
+                }
             }
         }
 
@@ -92,13 +96,19 @@ public class InlineDispatcher : IDispatcherStrategy
                 {
                     return;
                 }
-                funcs.Remove(func);
+                lock (funcs)
+                {
+                    funcs.Remove(func);
+                }
             }).ConfigureAwait(false);
         };
 
-        // GetOrAdd keeps one shared list per type; Add and Remove on that list take no lock.
+        // GetOrAdd keeps one shared list per type; Add and Remove on that list lock it.
         var funcs = Registry.GetOrAdd(typeof(TMessage), new List<InlineHandler>());
-        funcs.Add(func);
+        lock (funcs)
+        {
+            funcs.Add(func);
+        }
     }
 
     public Action Register<TMessage>(Func<TMessage, IScopedDispatcher, Task> handler, string source) where TMessage : IDispatchable
@@ -118,7 +128,10 @@ public class InlineDispatcher : IDispatcherStrategy
         };
 
         var funcs = Registry.GetOrAdd(typeof(TMessage), new List<InlineHandler>());
-        funcs.Add(func);
+        lock (funcs)
+        {
+            funcs.Add(func);
+        }
 
         return () =>
         {
@@ -131,7 +144,10 @@ public class InlineDispatcher : IDispatcherStrategy
             {
                 return;
             }
-            funcs.Remove(func);
+            lock (funcs)
+            {
+                funcs.Remove(func);
+            }
         };
     }
 

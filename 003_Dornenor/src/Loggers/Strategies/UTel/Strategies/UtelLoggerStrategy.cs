@@ -79,12 +79,20 @@ public class UTelLoggerStrategyFileLogger : IDisposable
             // Local date, e.g. "2024-03-05.log"; the format does not depend on culture.
             var path = Path.Combine(outputFolder, DateTime.Now.ToString("yyyy-MM-dd") + ".log");
 
-            using (var stream = File.AppendText(path))
+            try
             {
-                while (Cache.TryDequeue(out var next))
-                    await stream.WriteLineAsync(next).ConfigureAwait(false);
+                using (var stream = File.AppendText(path))
+                {
+                    while (Cache.TryDequeue(out var next))
+                        await stream.WriteLineAsync(next).ConfigureAwait(false);
 
-                await stream.FlushAsync().ConfigureAwait(false);
+                    await stream.FlushAsync().ConfigureAwait(false);
+                }
+            }
+            catch (IOException)
+            {
+                // The file is held by another writer or the disk is full; the loop goes on, and
+                // the events still queued are written on a later pass.
             }
 
             // Bounds disk activity to about ten open/flush cycles per second, even when the queue
