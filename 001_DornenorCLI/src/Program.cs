@@ -6,7 +6,6 @@ using CommandLine;
 
 using System;
 using System.Diagnostics;
-using System.Linq;
 using System.Threading;
 
 using Windows.ApplicationModel;
