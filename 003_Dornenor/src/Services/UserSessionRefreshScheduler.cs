@@ -65,7 +65,7 @@ namespace Dornenor.Services
 
             if (user.IsExpired())
             {
-                await SignIn(user, signOutWhenFailed, TokenSource.Token).ConfigureAwait(false);
+                await SignIn(user, signOutWhenFailed, cancellationToken).ConfigureAwait(false);
             }
             else
             {
@@ -265,6 +265,7 @@ namespace Dornenor.Services
             {
                 // Dispose managed resources
                 ClearActions();
+                TokenSource.Cancel();
                 TokenSource.Dispose();
             }
 
