@@ -90,13 +90,13 @@ namespace Dornenor.Services
                     this.ECSClient.SignOut();
                 }
 
-                this.ActiveSubjectId = GetSubjectId(user);
                 this.ECSClient.AddQueryParameter(new QueryParameter("", "AccountType", user.Type.ToAccountType()));
                 this.ECSClient.AddQueryParameter(new QueryParameter("", "RolloutEnvironment", user.SharePointRolloutEnvironment ?? string.Empty));
                 this.ECSClient.AddQueryParameter(new QueryParameter("", "Cloud", user.SharePointCloudEnvironment ?? string.Empty));
                 await this.Dispatcher.Dispatch(new RefreshFeatureFlagsTriggered()).ConfigureAwait(false);
-                // The user id is set after all query parameters are added and the trigger message
-                // is dispatched.
+                // The subject and the user id are set after all query parameters are added and the
+                // trigger message is dispatched, so a change raised meanwhile is kept under the old subject.
+                this.ActiveSubjectId = GetSubjectId(user);
                 this.ECSClient.SetUserId(this.ActiveSubjectId);
 
                 // Continuations run asynchronously, so completing the promise inside an event
