@@ -118,7 +118,7 @@ namespace Dornenor.Handlers
                     .SetFileInputFiles([path], objectId: remoteObject.ObjectId)
                     .ConfigureAwait(false);
             }
-            // Fail silently for the user in case of specific exceptions.
+            // No retry in case of specific exceptions, and the load fails.
             // This happens when for example WebView2's buildin error page or anything non-Dornenor is the top frame.
             // Otherwise the user will see a log space spam of the same error until a page reload.
             catch (Exception exception) when (exception is ObjectDisposedException or InvalidOperationException or TaskCanceledException)
@@ -126,6 +126,7 @@ namespace Dornenor.Handlers
                 await Dispatcher
                     .Dispatch(new DisposedWebView2Detected(exception))
                     .ConfigureAwait(false);
+                throw;
             }
             catch
             {
