@@ -11,7 +11,6 @@ using System.Threading;
 using Windows.ApplicationModel;
 using Windows.Storage;
 
-using ParserSettings = CommandLine.ParserSettings;
 using static Dornenor.Config.AppConfiguration;
 
 namespace Dornenor.CLI
@@ -44,18 +43,18 @@ namespace Dornenor.CLI
 
         private static IStorageFolder InstalledFolder => Package.Current.InstalledLocation;
 
-        private static string DornenorExe => $@"{((IStorageItem) InstalledFolder).Path}\Dornenor\Dornenor.exe";
+        private static string DornenorExe => $@"{InstalledFolder.Path}\Dornenor\Dornenor.exe";
 
         public static int Main(string[] args)
         {
-            using var parser = new Parser((ParserSettings @with) =>
+            using var parser = new Parser(settings =>
             {
                 // Help goes through DisplayHelp instead of the parser's writer, so it is printed
                 // once.
-                @with.HelpWriter = null;
-                @with.AutoHelp = true;
-                @with.AutoVersion = true;
-                @with.GetoptMode = true;
+                settings.HelpWriter = null;
+                settings.AutoHelp = true;
+                settings.AutoVersion = true;
+                settings.GetoptMode = true;
             });
 
             var result = parser.ParseArguments<LaunchOptions, OpenOptions>(args);
