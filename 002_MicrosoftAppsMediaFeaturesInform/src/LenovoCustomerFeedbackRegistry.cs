@@ -1,6 +1,5 @@
 using System;
 using System.Buffers.Text;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
@@ -37,7 +36,7 @@ namespace Microsoft.Apps.MediaFeaturesInformation
                 }
                 // The registry value name is the uppercase hex SHA-256 of the UUID's UTF-8 hex
                 // text, so it is always 64 characters.
-                string keyHash = Convert.ToHexString(SHA256.HashData(keyHashBuffer.ToArray()));
+                string keyHash = Convert.ToHexString(SHA256.HashData(keyHashBuffer));
 
                 // Byte 7 of the System Information table is the string number of the serial
                 // number; zero means no string, and the lookup then fails.
@@ -59,7 +58,7 @@ namespace Microsoft.Apps.MediaFeaturesInformation
                     {
                         // The expected data is an uppercase hex digest, compared below without
                         // regard to case, so lowercase data in the registry also matches.
-                        valueHash = Convert.ToHexString(hashFunction.ComputeHash(bufferSerialNumberGermany.ToArray()));
+                        valueHash = Convert.ToHexString(hashFunction.ComputeHash(bufferSerialNumberGermany));
                     }
 
                     string? customerFeedback = GetCustomerFeedbackKey(keyHash);
@@ -80,8 +79,6 @@ namespace Microsoft.Apps.MediaFeaturesInformation
         /// <returns>Registry value for the specified key and null if the value not found.</returns>
         static unsafe string? GetCustomerFeedbackKey(string keyHash)
         {
-            const int RRF_RT_REG_SZ = 0x00000002;
-            const int RRF_SUBKEY_WOW6432KEY = 0x00020000;
             const string customerFeedbackRegPath = @"SOFTWARE\Lenovo\Customer Feedback";
             // Room for a 64-character hash plus its null terminator, in bytes; a longer stored
             // value makes the call fail and return null.
@@ -96,7 +93,7 @@ namespace Microsoft.Apps.MediaFeaturesInformation
                 NativeMethods.HKEY_LOCAL_MACHINE,
                 customerFeedbackRegPath,
                 keyHash,
-                RRF_RT_REG_SZ | RRF_SUBKEY_WOW6432KEY,
+                NativeMethods.RRF_RT_REG_SZ | NativeMethods.RRF_SUBKEY_WOW6432KEY,
                 null,
                 (byte*)buffer,
                 ref valueSize);

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 
 // SMBIOS: The System Management BIOS
@@ -60,11 +59,11 @@ namespace Microsoft.Apps.MediaFeaturesInformation
             {
                 // Byte 4 of the System Information table is the string number of the manufacturer.
                 byte stringNumber = managementTableType1[4];
-                if (smbios.TryFindString(managementTableType1, stringNumber, out var managementData))
+                if (smbios.TryFindString(managementTableType1, stringNumber, out var manufacturer))
                 {
                     // The comparison ignores case, but surrounding spaces or a longer name make it
                     // fail.
-                    return System.Text.Encoding.UTF8.GetString(managementData.ToArray()).Equals("Lenovo", StringComparison.OrdinalIgnoreCase);
+                    return System.Text.Encoding.UTF8.GetString(manufacturer).Equals("Lenovo", StringComparison.OrdinalIgnoreCase);
                 }
             }
             return false;
@@ -84,8 +83,8 @@ namespace Microsoft.Apps.MediaFeaturesInformation
             {
                 // Byte 4 of the OEM Strings table is the count of strings; zero means none, and
                 // the loop does not run.
-                byte length = oemString[4];
-                for (int i = 1; i <= length; i++)
+                byte count = oemString[4];
+                for (int i = 1; i <= count; i++)
                 {
                     if (smbios.TryFindString(oemString, i, out var oemStringData))
                     {
@@ -190,7 +189,7 @@ namespace Microsoft.Apps.MediaFeaturesInformation
             ReadOnlySpan<byte> slice;
             // Every table ends with its string set, closed by two zero bytes, even when it has no
             // strings.
-            ReadOnlySpan<byte> termination_chars = stackalloc byte[2] { 0, 0 };
+            ReadOnlySpan<byte> terminationChars = stackalloc byte[2] { 0, 0 };
 
             // The SMBIOS tables begins after the SMBIOS data structue.
             for (slice = new ReadOnlySpan<byte>(buffer).Slice(RawSMBIOSDataStructSize); slice.Length >= SMBIOSTableMinimumSize;)
@@ -200,13 +199,13 @@ namespace Microsoft.Apps.MediaFeaturesInformation
                 byte length = slice[1];
 
                 // The table is terminated by two ZERO bytes.
-                int tableEnd = slice.Slice(length).IndexOf(termination_chars);
+                int tableEnd = slice.Slice(length).IndexOf(terminationChars);
                 if (tableEnd == -1)
                 {
                     throw new BadSMBIOSDataException();
                 }
                 // The table span covers the formatted area, the strings and the two closing zeros.
-                ReadOnlySpan<byte> tab = slice.Slice(0, length + tableEnd + termination_chars.Length);
+                ReadOnlySpan<byte> tab = slice.Slice(0, length + tableEnd + terminationChars.Length);
 
                 // The first table of the given type wins; any later ones of that type are never
                 // seen.
