@@ -10,7 +10,7 @@ public class MicrosoftLoggedInResult
     public string? AccessToken { get; private set; }
     public string? IdToken { get; private set; }
     public AccountId? HomeAccountId { get; private set; }
-    public MicrosoftAuthPerformanceMetadata? PeformanceMetadata { get; private set; }
+    public MicrosoftAuthPerformanceMetadata? PerformanceMetadata { get; private set; }
 
     public static MicrosoftLoggedInResult Create(AuthenticationResult result, AcquireTokenApiName acquireTokenApiName)
     {
@@ -19,7 +19,7 @@ public class MicrosoftLoggedInResult
             AccessToken = result.AccessToken,
             IdToken = result.IdToken,
             HomeAccountId = result.Account.HomeAccountId,
-            PeformanceMetadata = MicrosoftAuthPerformanceMetadata.Create(
+            PerformanceMetadata = MicrosoftAuthPerformanceMetadata.Create(
                 result.AuthenticationResultMetadata,
                 acquireTokenApiName
             )

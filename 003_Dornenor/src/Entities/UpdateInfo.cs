@@ -13,12 +13,11 @@ public class UpdateInfo
     public Version Version
     {
         get {
-            var result = Version.TryParse(version, out Version version1);
-            if (!result)
+            if (!Version.TryParse(version, out var parsedVersion))
             {
                 return new Version(0, 0, 0, 0);
             }
-            return version1;
+            return parsedVersion;
         }
     }
     [JsonPropertyName("updateAvailable")]

@@ -17,12 +17,12 @@ namespace Dornenor.Handlers;
 public class CommandLineActivatedHandler: Handler<CommandLineActivated>
 {
     public override Priority Priority => Priority.Lowest;
-    private static Parser Parser => parser ??= new Parser(with =>
+    private static Parser Parser => parser ??= new Parser(settings =>
     {
-        with.HelpWriter = null;
-        with.AutoHelp = false;
-        with.AutoVersion = false;
-        with.GetoptMode = true;
+        settings.HelpWriter = null;
+        settings.AutoHelp = false;
+        settings.AutoVersion = false;
+        settings.GetoptMode = true;
     });
     private static Parser? parser;
     public CommandLineActivatedHandler(IScopedDispatcher dispatcher, Logger logger)

@@ -14,13 +14,13 @@ namespace Dornenor.Handlers
     public class SessionEstablishedHandler : Handler<SessionEstablished>
     {
         private AppState AppState { get; }
-        private AppLifecycleLogger LifetimeManager { get; }
+        private AppLifecycleLogger AppLifecycleLogger { get; }
 
-        public SessionEstablishedHandler(IScopedDispatcher dispatcher, Logger logger, AppState appState, AppLifecycleLogger lifetimeManager)
+        public SessionEstablishedHandler(IScopedDispatcher dispatcher, Logger logger, AppState appState, AppLifecycleLogger appLifecycleLogger)
             : base(dispatcher, logger)
         {
             AppState = appState;
-            LifetimeManager = lifetimeManager;
+            AppLifecycleLogger = appLifecycleLogger;
         }
 
         /// <inheritdoc/>
@@ -30,7 +30,7 @@ namespace Dornenor.Handlers
             // Both flags are cleared together, so a later sign-in screen starts with errors shown.
             AppState.MuteErrorOnSignInScreen = false;
 
-            LifetimeManager.LaunchVisibleComplete(GetType().FullName!);
+            AppLifecycleLogger.LaunchVisibleComplete(GetType().FullName!);
 
             return Task.CompletedTask;
         }

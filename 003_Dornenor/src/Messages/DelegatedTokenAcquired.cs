@@ -49,7 +49,7 @@ public class DelegatedTokenAcquired : MessageToWebApp, IInternalDispatchable
 	public DelegatedTokenAcquired(string messageId, MicrosoftLoggedInResult authResult)
 	{
 		// Performance metadata is logged but JSON-ignored, so it never reaches the web app.
-		Metadata = authResult.PeformanceMetadata;
+		Metadata = authResult.PerformanceMetadata;
 		// Tokens go into the payload without a Log attribute, so they reach the web app but not
 		// telemetry.
 		Payload = new MessagePayload

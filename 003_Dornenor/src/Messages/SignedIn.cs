@@ -61,8 +61,7 @@ public class SignedIn : Message, Contracts.Dispatchers.IInternalDispatchable
             IdToken = authResult.IdToken
         };
 
-        // Copies the metadata from authResult, whose member is spelled PeformanceMetadata.
-        this.Metadata = authResult.PeformanceMetadata;
+        this.Metadata = authResult.PerformanceMetadata;
     }
 
     #endregion Constructors

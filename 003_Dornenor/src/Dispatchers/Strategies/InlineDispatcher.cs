@@ -74,7 +74,7 @@ public class InlineDispatcher : IDispatcherStrategy
 
         func.Handler = async (dispatchable) =>
         {
-            if (dispatchable is not TMessage time)
+            if (dispatchable is not TMessage message)
             {
                 return;
             }
@@ -82,8 +82,8 @@ public class InlineDispatcher : IDispatcherStrategy
             // Each call resolves its own scoped dispatcher and scopes it to the message being
             // handled.
             var scopedDispatcher = Container.GetRequiredService<IScopedDispatcher>();
-            scopedDispatcher.SetScope(time);
-            await handler(time, scopedDispatcher, () =>
+            scopedDispatcher.SetScope(message);
+            await handler(message, scopedDispatcher, () =>
             {
                 if (func is null)
                 {
@@ -117,14 +117,14 @@ public class InlineDispatcher : IDispatcherStrategy
 
         func.Handler = async (dispatchable) =>
         {
-            if (dispatchable is not TMessage time)
+            if (dispatchable is not TMessage message)
             {
                 return;
             }
 
             var scopedDispatcher = Container.GetRequiredService<IScopedDispatcher>();
-            scopedDispatcher.SetScope(time);
-            await handler(time, scopedDispatcher).ConfigureAwait(false);
+            scopedDispatcher.SetScope(message);
+            await handler(message, scopedDispatcher).ConfigureAwait(false);
         };
 
         var funcs = Registry.GetOrAdd(typeof(TMessage), new List<InlineHandler>());
