@@ -60,10 +60,10 @@ public class Logger : IAsyncDisposable, IDisposable
 
         var metadata = obj.GetType().GetCustomAttribute<EventAttribute>()
             ?? new EventAttribute(
-                formDescription: $"Unknown event {obj.GetType().Name}",
+                description: $"Unknown event {obj.GetType().Name}",
                 diagnosticLevel: DiagnosticLevel.Unknown,
                 dataClassification: DataClassification.NotSet,
-                type: EventType.ApplicationLogic);
+                eventType: EventType.ApplicationLogic);
         Log(metadata, obj, context);
     }
 

@@ -20,7 +20,7 @@ public class AcquireDelegatedTokenFailed : MessageToWebApp, IAstray
     /// Held until the app reaches Initialized, so the web app is ready to receive it.
     /// </summary>
     [Log("After which app status will the message be dispatched to the web app.", 
-        dispatchAfterStatus: DispatchAfterStatus.Initialized)]
+        type: DispatchAfterStatus.Initialized)]
     [JsonIgnore]
     public override DispatchAfterStatus DispatchAfter
     {

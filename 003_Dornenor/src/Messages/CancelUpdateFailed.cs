@@ -17,7 +17,7 @@ namespace Dornenor.Messages;
 public class CancelUpdateFailed : MessageToWebApp, IAstray
 {
     [Log("After which app status will the message be dispatched to the web app.", 
-        dispatchAfterStatus: DispatchAfterStatus.Initialized)]
+        type: DispatchAfterStatus.Initialized)]
     [JsonIgnore]
     public override DispatchAfterStatus DispatchAfter
     {

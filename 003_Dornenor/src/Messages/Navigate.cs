@@ -14,14 +14,14 @@ using System.Text.Json.Serialization;
 /// Message handed to the web app to open a target URI. It also serves as a launch source, so
 /// activation telemetry can attribute a launch to navigation.
 /// </summary>
-[Event("A request to navigate to the specified location", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("A request to navigate to the specified location", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Web App Navigate")]
 public class Navigate : MessageToWebApp, ILaunchSource
 {
     #region Properties (3)
 
     /// <inheritdoc/>
-    [Log(Description = "After which app status will the message be dispatched to the web app.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw, Redacted = DispatchAfterStatus.Initialized)]
+    [Log(Description = "After which app status will the message be dispatched to the web app.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw, Type = DispatchAfterStatus.Initialized)]
     [JsonIgnore]
     public override DispatchAfterStatus DispatchAfter => DispatchAfterStatus.Initialized;
 
@@ -29,7 +29,7 @@ public class Navigate : MessageToWebApp, ILaunchSource
     /// Wraps the target URI in a nested object, so it serializes as "payload": { "targetUri": ... }
     /// rather than as a top-level field.
     /// </summary>
-    [Log(Description = "The payload of the message.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The payload of the message.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonPropertyName("payload")]
     public MessagePayload Payload { get; set; }
 
@@ -37,7 +37,7 @@ public class Navigate : MessageToWebApp, ILaunchSource
     /// The setter is private, so only the public constructor or JSON deserialization through the
     /// private constructor can set it. It may be null when no referrer was given.
     /// </summary>
-    [Log(Description = "The info of the referrer activating the app through launch or navigation.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The info of the referrer activating the app through launch or navigation.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonPropertyName("referrer")]
     public Referrer Referrer { get; private set; }
     #endregion Properties

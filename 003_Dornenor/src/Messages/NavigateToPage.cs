@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Internal router request to show a page. It is a plain Message, not a MessageToWebApp, so it is
 /// not marked for dispatch to the web app.
 /// </summary>
-[Event("A request to navigate to the specified page", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("A request to navigate to the specified page", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Navigate To Page")]
 public class NavigateToPage : Message
 {
@@ -21,7 +21,7 @@ public class NavigateToPage : Message
     /// <summary>
     /// Get-only and has no JsonConstructor, so it is set only through the constructor.
     /// </summary>
-    [Log(Description = "The route key of the page the router is navigating to.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the page the router is navigating to.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IPageRouteKey RouteKey { get; }
 
     #endregion Properties

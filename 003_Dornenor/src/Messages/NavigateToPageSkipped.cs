@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Raised instead of a page navigation when the router decides the page is not mounted. The pair of
 /// messages lets telemetry tell skipped navigations from completed ones.
 /// </summary>
-[Event("The specified page determined to not be mounted", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("The specified page determined to not be mounted", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Navigate To Page Skipped")]
 public class NavigateToPageSkipped : Message
 {
@@ -22,7 +22,7 @@ public class NavigateToPageSkipped : Message
     /// Get-only. It is set by the public constructor, while JSON deserialization goes through the
     /// private parameterless constructor.
     /// </summary>
-    [Log(Description = "The route key of the page the router skipped navigating to.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the page the router skipped navigating to.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IPageRouteKey RouteKey { get; }
 
     #endregion Properties

@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Router request for an underlay rather than a page. It carries an underlay route key type, so
 /// page keys cannot be passed by mistake.
 /// </summary>
-[Event("A request to navigate to the specified underlay", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("A request to navigate to the specified underlay", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Navigate To Underlay")]
 public class NavigateToUnderlay : Message
 {
@@ -21,7 +21,7 @@ public class NavigateToUnderlay : Message
     /// <summary>
     /// Get-only and set once by the public constructor. It is logged raw as system metadata.
     /// </summary>
-    [Log(Description = "The route key of the underlay the router is navigating to.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the underlay the router is navigating to.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IUnderlayRouteKey RouteKey { get; }
 
     #endregion Properties

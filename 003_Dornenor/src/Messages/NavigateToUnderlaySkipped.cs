@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Counterpart of NavigateToUnderlay, raised when the underlay is found not to be mounted.
 /// Telemetry can then separate skipped navigations from performed ones.
 /// </summary>
-[Event("The specified underlay determined to not be mounted", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("The specified underlay determined to not be mounted", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Navigate To Underlay Skipped")]
 public class NavigateToUnderlaySkipped : Message
 {
@@ -22,7 +22,7 @@ public class NavigateToUnderlaySkipped : Message
     /// Holds the key that was skipped, so the log shows which underlay the router declined to
     /// navigate to.
     /// </summary>
-    [Log(Description = "The route key of the underlay the router skipped navigating to.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the underlay the router skipped navigating to.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IUnderlayRouteKey RouteKey { get; }
 
     #endregion Properties

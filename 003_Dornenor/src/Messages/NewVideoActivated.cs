@@ -13,7 +13,7 @@ using System.Text.Json.Serialization;
 /// Activation through the new video endpoint, forwarded to the web app. As a launch source, it
 /// reports the launch kind "new_video".
 /// </summary>
-[Event("When the app was activated by the new video endpoint", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the app was activated by the new video endpoint", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Activation] New video Activated")]
 public class NewVideoActivated : MessageToWebApp, ILaunchSource
 {
@@ -23,7 +23,7 @@ public class NewVideoActivated : MessageToWebApp, ILaunchSource
     /// Get-only with no setter. Deserialization through the public JsonConstructor therefore leaves
     /// it null unless the serializer binds it otherwise.
     /// </summary>
-    [Log(Description = "The info of the referrer activating the app through the new video endpoint.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The info of the referrer activating the app through the new video endpoint.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonPropertyName("referrer")]
     public Referrer Referrer { get; }
 

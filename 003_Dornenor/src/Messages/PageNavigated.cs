@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Confirms a page navigation that completed. It follows a NavigateToPage request that was not
 /// skipped.
 /// </summary>
-[Event("The specified page was navigated to", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("The specified page was navigated to", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Page Navigated")]
 public class PageNavigated : Message
 {
@@ -21,7 +21,7 @@ public class PageNavigated : Message
     /// <summary>
     /// Key of the page actually reached. It is set once by the constructor.
     /// </summary>
-    [Log(Description = "The route key of the page the router navigated to.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the page the router navigated to.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IPageRouteKey RouteKey { get; }
 
     #endregion Properties

@@ -11,7 +11,7 @@ using System.Text.Json.Serialization;
 /// <summary>
 /// Raised by the main application view model when the current page is torn down.
 /// </summary>
-[Event("The current page was unmounted", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("The current page was unmounted", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Page Unmounted")]
 public class PageUnmounted : Message
 {
@@ -20,7 +20,7 @@ public class PageUnmounted : Message
     /// <summary>
     /// Key of the page being removed. It is get-only and set by the constructor.
     /// </summary>
-    [Log(Description = "The route key of the page to be unmounted.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The route key of the page to be unmounted.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IPageRouteKey RouteKey { get; }
 
     #endregion Properties

@@ -14,7 +14,7 @@ using System.Linq;
 /// Records command-line parse failures from CommandLineParser. Only the error kinds are logged,
 /// never the raw arguments.
 /// </summary>
-[Event("When command line failed to be parsed", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When command line failed to be parsed", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Parse Command Line Failed")]
 public sealed class ParseCommandLineFailed : Message
 {
@@ -24,7 +24,7 @@ public sealed class ParseCommandLineFailed : Message
     /// A lazily evaluated sequence. It is re-enumerated over the source errors each time it is
     /// read.
     /// </summary>
-    [Log(Description = "A list of reasons why the parsing failed.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "A list of reasons why the parsing failed.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public IEnumerable<ErrorType> Reasons { get; }
     #endregion Properties
 

@@ -10,7 +10,7 @@ using Dornenor.Serializers.Attributes;
 /// Required-level lifecycle event for process start. It carries no data, and the discriminator
 /// alone identifies it.
 /// </summary>
-[Event("When the main process launched", Level = DiagnosticLevel.Required, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the main process launched", DiagnosticLevel = DiagnosticLevel.Required, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Process Launched")]
 public class ProcessLaunched : Message
 {

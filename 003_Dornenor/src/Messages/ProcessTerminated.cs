@@ -9,7 +9,7 @@ using Dornenor.Serializers.Attributes;
 /// <summary>
 /// Required-level event raised just before the main process exits. It carries no payload.
 /// </summary>
-[Event("When the main process is about to be terminated", Level = DiagnosticLevel.Required, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the main process is about to be terminated", DiagnosticLevel = DiagnosticLevel.Required, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Process Terminated")]
 public class ProcessTerminated : Message
 {

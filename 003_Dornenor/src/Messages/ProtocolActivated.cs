@@ -13,7 +13,7 @@ using System.Text.Json.Serialization;
 /// Activation through a protocol URI. Handlers can call PreventDefault to mark that they took over
 /// the default handling.
 /// </summary>
-[Event("When the app was activated by protocol", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the app was activated by protocol", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Activation] Protocol Activated")]
 public class ProtocolActivated : Activated
 {

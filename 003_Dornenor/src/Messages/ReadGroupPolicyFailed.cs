@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Required-level failure raised when a Group Policy value cannot be read from the registry.
 /// IAstray marks it as an error-path message.
 /// </summary>
-[Event("When reading Group Policy from registry failed", Level = DiagnosticLevel.Required, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When reading Group Policy from registry failed", DiagnosticLevel = DiagnosticLevel.Required, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Read Group Policy Failed")]
 public class ReadGroupPolicyFailed : Message, IAstray
 {
@@ -21,16 +21,16 @@ public class ReadGroupPolicyFailed : Message, IAstray
     /// <summary>
     /// Logged so the failing key can be identified. It is not validated and may be null.
     /// </summary>
-    [Log(Description = "The name of the registry key that failed.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The name of the registry key that failed.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public string RegistryKeyName { get; }
 
-    [Log(Description = "The name of the registry value that failed.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The name of the registry value that failed.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public string RegistryValueName { get; }
 
     /// <summary>
     /// JsonIgnore keeps the exception out of the JSON, while Log still records it for telemetry.
     /// </summary>
-    [Log(Description = "The exception causing app to fail reading group policy.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The exception causing app to fail reading group policy.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonIgnore]
     public Exception Exception { get; }
     #endregion Properties

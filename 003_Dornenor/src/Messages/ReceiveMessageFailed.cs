@@ -11,7 +11,7 @@ using System.Text.Json.Serialization;
 /// <summary>
 /// Raised when an incoming message from the web app cannot be received or handled.
 /// </summary>
-[Event("When the app failed to receive a message from the web app", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the app failed to receive a message from the web app", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Receive Message Failed")]
 public class ReceiveMessageFailed : Message, IAstray
 {
@@ -22,7 +22,7 @@ public class ReceiveMessageFailed : Message, IAstray
     /// </summary>
     public string Reason { get; }
 
-    [Log(Description = "The exception causing receiving message from the web app to fail.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The exception causing receiving message from the web app to fail.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonIgnore]
     public Exception Exception { get; }
     #endregion Properties

@@ -10,7 +10,7 @@ using System;
 /// <summary>
 /// Feature flag refresh timeout.
 /// </summary>
-[Event("When refreshing feature flags timed out.", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When refreshing feature flags timed out.", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Refresh Feature Flags Timed Out")]
 public class RefreshFeatureFlagsTimedOut : Message, IAstray
 {

@@ -9,7 +9,7 @@ using Dornenor.Serializers.Attributes;
 /// <summary>
 /// Marks the start of a feature flag refresh. It carries no data.
 /// </summary>
-[Event("When feature flags refresh is triggered", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When feature flags refresh is triggered", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Refresh Feature Flags Triggered")]
 public class RefreshFeatureFlagsTriggered : Message
 {

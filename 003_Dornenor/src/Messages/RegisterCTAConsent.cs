@@ -10,7 +10,7 @@ using System.Text.Json.Serialization;
 /// <summary>
 /// A user action that records a call-to-action consent choice. It is classified as usage data.
 /// </summary>
-[Event("A request to register a CTA consent", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.UserAction)]
+[Event("A request to register a CTA consent", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.UserAction)]
 [JsonDiscriminator("[Infrastructure] Register CTA Consent")]
 public class RegisterCTAConsent : Message, IInternalDispatchable
 {
@@ -20,7 +20,7 @@ public class RegisterCTAConsent : Message, IInternalDispatchable
     /// The private setter lets the JSON constructor path populate it. The constructor sets it
     /// otherwise.
     /// </summary>
-    [Log(Description = "Whether the CTA consent was given.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "Whether the CTA consent was given.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public bool Agreed { get; private set; }
 
     #endregion Properties

@@ -8,7 +8,7 @@ using Dornenor.Serializers.Attributes;
 /// <summary>
 /// Status update mapping to WebAppStatus.SessionEstablished.
 /// </summary>
-[Event("When a session was established in the web app", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When a session was established in the web app", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Web App Session Established")]
 public class SessionEstablished : WebAppStatusUpdated
 {

@@ -8,7 +8,7 @@ using Dornenor.Serializers.Attributes;
 /// <summary>
 /// A terminated session maps back to WebAppStatus.Initialized, not to a separate terminated status.
 /// </summary>
-[Event("When the web app terminated its session", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the web app terminated its session", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Infrastructure] Web App Session Terminated")]
 public class SessionTerminated : WebAppStatusUpdated
 {

@@ -10,7 +10,7 @@ using System.Text.Json.Serialization;
 /// <summary>
 /// User request to sign in, classified as a user action.
 /// </summary>
-[Event("A request to sign into Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.UserAction)]
+[Event("A request to sign into Dornenor", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.UserAction)]
 [JsonDiscriminator("[Auth] Sign In")]
 public class SignIn : Message, Contracts.Dispatchers.IInternalDispatchable
 {
@@ -19,7 +19,7 @@ public class SignIn : Message, Contracts.Dispatchers.IInternalDispatchable
     /// <summary>
     /// The setter is public, so handlers can replace the payload after construction.
     /// </summary>
-    [Log(Description = "The payload of the message.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The payload of the message.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public MessagePayload Payload { get; set; }
     #endregion Properties
 
@@ -57,7 +57,7 @@ public class SignIn : Message, Contracts.Dispatchers.IInternalDispatchable
     /// </summary>
     public class MessagePayload
     {
-        [Log(Description = "The user to be signed in.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+        [Log(Description = "The user to be signed in.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
         public User User { get; set; }
     }
     #endregion Nested Types

@@ -11,7 +11,7 @@ using System.Text.Json.Serialization;
 /// <summary>
 /// Sign-in cancellation, treated as an IAstray error path.
 /// </summary>
-[Event("When a sign in request is canceled", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When a sign in request is canceled", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Sign In Canceled")]
 public class SignInCanceled : Message, IAstray
 {
@@ -20,7 +20,7 @@ public class SignInCanceled : Message, IAstray
     /// <summary>
     /// Excluded from JSON, so a deserialized instance always has a null Exception.
     /// </summary>
-    [Log(Description = "The exception causing the token request to cancel.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The exception causing the token request to cancel.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonIgnore]
     public Exception Exception { get; }
     #endregion Properties

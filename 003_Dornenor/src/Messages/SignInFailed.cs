@@ -12,7 +12,7 @@ using System.Text.Json.Serialization;
 /// Sign-in failure. The exception message is copied into a serializable payload, because the
 /// exception itself is excluded from JSON.
 /// </summary>
-[Event("When signing into Dornenor failed", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When signing into Dornenor failed", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Sign In Failed")]
 public class SignInFailed : Message, IAstray
 {
@@ -22,11 +22,11 @@ public class SignInFailed : Message, IAstray
     /// Exception is JsonIgnore, so Payload.Error is the only failure detail that crosses
     /// serialization.
     /// </summary>
-    [Log(Description = "The exception causing the login to fail.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The exception causing the login to fail.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonIgnore]
     public Exception Exception { get; }
 
-    [Log(Description = "The payload of the message.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The payload of the message.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public MessagePayload Payload { get; }
 
     #endregion Properties

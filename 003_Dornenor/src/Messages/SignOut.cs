@@ -14,7 +14,7 @@ namespace Dornenor.Messages
     [JsonDiscriminator("[Auth] Sign Out")]
     public class SignOut : MessageFromWebApp
     {
-        [Log("The payload of the message.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The payload of the message.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         public MessagePayload? Payload { get; private set; }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace Dornenor.Messages
             /// Read after navigation back to the sign-in screen to decide whether to suppress the
             /// error.
             /// </summary>
-            [Log("Whether the error message should be muted once app navigates back to sign in screen after having signed out.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+            [Log("Whether the error message should be muted once app navigates back to sign in screen after having signed out.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
             public bool MuteError { get; set; }
         }
     }

@@ -11,7 +11,7 @@ using System.Text.Json.Serialization;
 /// Sign-in completion. The payload carries the user and the tokens; the auth performance data is
 /// kept out of the JSON.
 /// </summary>
-[Event("When the user signed into Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When the user signed into Dornenor", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Signed In")]
 public class SignedIn : Message, Contracts.Dispatchers.IInternalDispatchable
 {
@@ -21,14 +21,14 @@ public class SignedIn : Message, Contracts.Dispatchers.IInternalDispatchable
     /// Carries the tokens. The Log attribute is on this whole property, so whatever logging does
     /// with nested members applies here.
     /// </summary>
-    [Log(Description = "The payload of the message.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The payload of the message.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     public MessagePayload Payload { get; set; }
 
     /// <summary>
     /// JsonIgnore keeps the metadata out of serialized messages. It is still recorded for
     /// telemetry.
     /// </summary>
-    [Log(Description = "The performance metadata.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+    [Log(Description = "The performance metadata.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
     [JsonIgnore]
     public MicrosoftAuthPerformanceMetadata Metadata { get; private set; }
     #endregion Properties
@@ -73,7 +73,7 @@ public class SignedIn : Message, Contracts.Dispatchers.IInternalDispatchable
     /// </summary>
     public class MessagePayload
     {
-        [Log(Description = "The user signed in.", Tags = DataTag.SystemMetadata, LogFieldType = LogFieldTypeFormat.Raw)]
+        [Log(Description = "The user signed in.", DataTag = DataTag.SystemMetadata, TypeFormat = LogFieldTypeFormat.Raw)]
         public User User { get; set; }
         /// <summary>
         /// Serialized with the default property name, because no JsonPropertyName is set.

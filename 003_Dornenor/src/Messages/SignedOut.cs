@@ -8,7 +8,7 @@ using Dornenor.Serializers.Attributes;
 /// <summary>
 /// Sign-out notification with no payload.
 /// </summary>
-[Event("When a user is signed out from Dornenor", Level = DiagnosticLevel.Optional, Sensitivity = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, Type = EventType.ApplicationLogic)]
+[Event("When a user is signed out from Dornenor", DiagnosticLevel = DiagnosticLevel.Optional, DataClassification = DataClassification.ProductServiceUsage | DataClassification.ProductServicePerformance, EventType = EventType.ApplicationLogic)]
 [JsonDiscriminator("[Auth] Signed Out")]
 public class SignedOut : Message, Contracts.Dispatchers.IInternalDispatchable
 {

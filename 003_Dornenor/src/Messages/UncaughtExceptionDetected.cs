@@ -17,7 +17,7 @@ namespace Dornenor.Messages
         /// <summary>
         /// Excluded from JSON because an exception does not round-trip; it is only logged.
         /// </summary>
-        [Log("The uncaught async exception.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The uncaught async exception.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         [JsonIgnore]
         public Exception Exception { get; }
         public UncaughtExceptionDetected(Exception exception)

@@ -13,7 +13,7 @@ namespace Dornenor.Messages
     [JsonDiscriminator("[Infrastructure] Underlay Navigated")]
     public class UnderlayNavigated : Message
     {
-        [Log("The route key of the underlay the router navigated to.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The route key of the underlay the router navigated to.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         public IUnderlayRouteKey RouteKey { get; }
         /// <summary>
         /// Used by the shell when raising the message; RouteKey is not checked for null.

@@ -13,7 +13,7 @@ namespace Dornenor.Messages
     [JsonDiscriminator("[Infrastructure] Underlay Unmounted")]
     public class UnderlayUnmounted : Message
     {
-        [Log("The route key of the underlay to be unmounted.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The route key of the underlay to be unmounted.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         public IUnderlayRouteKey RouteKey { get; }
 
         /// <summary>

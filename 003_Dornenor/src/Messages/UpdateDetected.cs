@@ -21,7 +21,7 @@ namespace Dornenor.Messages
         /// <summary>
         /// Serialized as "payload" to match the web app's lowercase field names.
         /// </summary>
-        [Log("The payload of the message.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The payload of the message.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         [JsonPropertyName("payload")]
         public MessagePayload Payload { get; set; }
 
@@ -45,7 +45,7 @@ namespace Dornenor.Messages
             /// <summary>
             /// Serialized as "mandatory"; the web app reads this exact name.
             /// </summary>
-            [Log("Whether the update is marked as mandatory.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+            [Log("Whether the update is marked as mandatory.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
             [JsonPropertyName("mandatory")]
             public bool Mandatory { get; set; }
         }

@@ -25,7 +25,7 @@ namespace Dornenor.Messages
         /// <summary>
         /// JSON name "payload" is lowercase, as the web app expects.
         /// </summary>
-        [Log("The payload of the message.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The payload of the message.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         [JsonPropertyName("payload")]
         public MessagePayload Payload { get; set; }
         /// <summary>
@@ -56,7 +56,7 @@ namespace Dornenor.Messages
             /// <summary>
             /// Passed through unchanged; this code neither scales nor clamps it.
             /// </summary>
-            [Log("The update progress.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+            [Log("The update progress.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
             [JsonPropertyName("progress")]
             public double Progress { get; set; }
         }

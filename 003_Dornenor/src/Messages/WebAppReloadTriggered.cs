@@ -11,10 +11,10 @@ namespace Dornenor.Messages
     [JsonDiscriminator("[Infrastructure] Web App Reload Triggered")]
     public class WebAppReloadTriggered : Message
     {
-        [Log("Whether the reload was initiated by the user.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("Whether the reload was initiated by the user.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         public bool IsUserInitiated { get; }
 
-        [Log("Whether the navigation is a redirect", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("Whether the navigation is a redirect", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         public bool IsRedirected { get; }
 
         /// <summary>

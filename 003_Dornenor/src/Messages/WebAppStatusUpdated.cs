@@ -14,7 +14,7 @@ namespace Dornenor.Messages
         /// <summary>
         /// Not serialized; each subclass's discriminator already implies the status.
         /// </summary>
-        [Log("The status of the web app.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The status of the web app.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         [JsonIgnore]
         public WebAppStatus Status { get; set; }
 

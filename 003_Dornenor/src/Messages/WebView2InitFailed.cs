@@ -23,7 +23,7 @@ namespace Dornenor.Messages
         /// JsonIgnore keeps the exception out of the JSON; telemetry takes it from the Log
         /// attribute.
         /// </summary>
-        [Log("The exception causing initializing WebView2 to fail.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+        [Log("The exception causing initializing WebView2 to fail.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
         [JsonIgnore]
         public Exception Exception { get; }
 

@@ -43,10 +43,10 @@ namespace Dornenor.Messages
         [Serializable]
         public class WebView2NavigationException : Exception
         {
-            [Log("The status of the navigation failure.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+            [Log("The status of the navigation failure.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
             public CoreWebView2WebErrorStatus Status { get; }
 
-            [Log("The status code of the navigation response.", DataTag.SystemMetadata, Trunc: null, LogFieldTypeFormat.Raw)]
+            [Log("The status code of the navigation response.", DataTag.SystemMetadata, type: null, LogFieldTypeFormat.Raw)]
             public int StatusCode { get; }
 
             /// <summary>

@@ -11,44 +11,41 @@ namespace Dornenor.Loggers.Attributes;
 public sealed class EventAttribute : Attribute, ITelemetryEventMetadata
 {
     public string Description { get; }
-    public DiagnosticLevel DiagnosticLevel { get; private set; }
-    public DataClassification DataClassification { get; private set; }
-    public EventType EventType { get; private set; }
-
-    public DiagnosticLevel Level { get => DiagnosticLevel; set => DiagnosticLevel = value; }
-    public DataClassification Sensitivity { get => DataClassification; set => DataClassification = value; }
-    public EventType Type { get => EventType; set => EventType = value; }
+    public DiagnosticLevel DiagnosticLevel { get; set; }
+    public DataClassification DataClassification { get; set; }
+    public EventType EventType { get; set; }
 
     /// <summary>
-    /// For the named-property form: level, sensitivity and type are set as properties.
+    /// For the named-property form: DiagnosticLevel, DataClassification and EventType are set as
+    /// properties.
     /// </summary>
-    public EventAttribute(string formDescription)
+    public EventAttribute(string description)
     {
-        Description = formDescription;
+        Description = description;
     }
 
     public EventAttribute(
-        string formDescription,
+        string description,
         DiagnosticLevel diagnosticLevel,
         DataClassification dataClassification,
-        EventType type = EventType.ApplicationLogic)
+        EventType eventType = EventType.ApplicationLogic)
     {
-        Description = formDescription;
+        Description = description;
         DiagnosticLevel = diagnosticLevel;
         DataClassification = dataClassification;
-        EventType = type;
+        EventType = eventType;
     }
 
     public EventAttribute(
-        string formDescription,
+        string description,
         DiagnosticLevel diagnosticLevel,
         DataClassification[] dataClassification,
-        EventType type = EventType.ApplicationLogic)
+        EventType eventType = EventType.ApplicationLogic)
     {
-        Description = formDescription;
+        Description = description;
         DiagnosticLevel = diagnosticLevel;
         // ORs all flags together, e.g. { A, B } gives A | B; First() throws on an empty array.
         DataClassification = dataClassification.Aggregate(dataClassification.First(), (acc, curr) => acc | curr);
-        EventType = type;
+        EventType = eventType;
     }
 }

@@ -11,13 +11,12 @@ namespace Dornenor.Loggers.Attributes;
 public sealed class LogAttribute(
     string description,
     DataTag dataTag = DataTag.SystemMetadata,
-    object Trunc = null,
-    LogFieldTypeFormat typeFormat = LogFieldTypeFormat.Raw,
-    object dispatchAfterStatus = null)
+    object type = null,
+    LogFieldTypeFormat typeFormat = LogFieldTypeFormat.Raw)
     : Attribute
 {
     /// <summary>
-    /// For the named-property form: Description, Tags, LogFieldType and Redacted are set as
+    /// For the named-property form: Description, DataTag, TypeFormat and Type are set as
     /// properties.
     /// </summary>
     public LogAttribute() : this(null)
@@ -39,10 +38,6 @@ public sealed class LogAttribute(
 
     public string Description { get; set; } = description;
     public DataTag DataTag { get; set; } = dataTag;
-    public object Type { get; set; } = Trunc ?? dispatchAfterStatus;
+    public object Type { get; set; } = type;
     public LogFieldTypeFormat TypeFormat { get; set; } = typeFormat;
-
-    public DataTag Tags { get => DataTag; set => DataTag = value; }
-    public LogFieldTypeFormat LogFieldType { get => TypeFormat; set => TypeFormat = value; }
-    public object Redacted { get => Type; set => Type = value; }
 }

@@ -77,10 +77,10 @@ public partial class UTelLogger(PartAData partAData) : ILoggerStrategy
 
         var metadata = obj.GetType().GetCustomAttribute<EventAttribute>()
             ?? new EventAttribute(
-                formDescription: $"Unknown event {obj.GetType().Name}",
+                description: $"Unknown event {obj.GetType().Name}",
                 diagnosticLevel: Contracts.Loggers.DiagnosticLevel.Unknown,
                 dataClassification: DataClassification.NotSet,
-                type: EventType.ApplicationLogic);
+                eventType: EventType.ApplicationLogic);
 
         lock (QueuedLogs)
         {
@@ -105,10 +105,10 @@ public partial class UTelLogger(PartAData partAData) : ILoggerStrategy
 
         var metadata = obj.GetType().GetCustomAttribute<EventAttribute>()
             ?? new EventAttribute(
-                formDescription: $"Unknown event {obj.GetType().Name}",
+                description: $"Unknown event {obj.GetType().Name}",
                 diagnosticLevel: Contracts.Loggers.DiagnosticLevel.Unknown,
                 dataClassification: DataClassification.NotSet,
-                type: EventType.ApplicationLogic);
+                eventType: EventType.ApplicationLogic);
 
         lock (QueuedLogs)
         {
