@@ -342,28 +342,28 @@ public partial class UTelLogger(PartAData partAData) : ILoggerStrategy
             }
         }
 
-        foreach (var property in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic))
+        foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic))
         {
-            var logAttribute = property.GetCustomAttribute<LogAttribute>();
+            var logAttribute = field.GetCustomAttribute<LogAttribute>();
             if (logAttribute is null)
             {
-                if (property.Module.Assembly.FullName.Contains(AppName, StringComparison.OrdinalIgnoreCase))
+                if (field.Module.Assembly.FullName.Contains(AppName, StringComparison.OrdinalIgnoreCase))
                 {
-                    RegisterDataFields(dataFields, $"{name}.{property.Name}", "<Discarded>", Contracts.Loggers.DataTag.SystemMetadata, exceptionLevel, isPartC);
+                    RegisterDataFields(dataFields, $"{name}.{field.Name}", "<Discarded>", Contracts.Loggers.DataTag.SystemMetadata, exceptionLevel, isPartC);
                 }
             }
             else
             {
-                object? propertyValue;
+                object? fieldValue;
                 try
                 {
-                    propertyValue = property.GetValue(value);
+                    fieldValue = field.GetValue(value);
                 }
                 catch
                 {
-                    propertyValue = "<Unknown Field Value>";
+                    fieldValue = "<Unknown Field Value>";
                 }
-                RegisterDataFields(dataFields, $"{name}.{property.Name}", propertyValue, logAttribute.DataTag, exceptionLevel, isPartC);
+                RegisterDataFields(dataFields, $"{name}.{field.Name}", fieldValue, logAttribute.DataTag, exceptionLevel, isPartC);
             }
         }
     }
