@@ -78,29 +78,27 @@ namespace Dornenor.Providers
 			container.AddSingleton((c) =>
 			{
 				var openTelemetrySink = c.GetRequiredService<OpenTelemetrySink>();
-				var token = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.ConsumerAriaToken);
+				var telemetryNamespace = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.ConsumerAriaToken);
 				var telemetryService = new TelemetryService(new TelemetryServiceConfiguration()
 				{
 					CollectorUrl = CollectorEndpoint.Public
 				});
 				telemetryService.AddSink(openTelemetrySink);
-				var logger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
-				var loggerStrategy = new ConsumerUTelLoggerStrategy(telemetryService, token, logger);
-				return loggerStrategy;
+				var fileLogger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
+				return new ConsumerUTelLoggerStrategy(telemetryService, telemetryNamespace, fileLogger);
 			});
 
 			container.AddSingleton((c) =>
 			{
 				var openTelemetrySink = c.GetRequiredService<OpenTelemetrySink>();
-				var token = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.CommercialAriaToken);
+				var telemetryNamespace = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.CommercialAriaToken);
 				var telemetryService = new TelemetryService(new TelemetryServiceConfiguration()
 				{
 					CollectorUrl = CollectorEndpoint.Public
 				});
 				telemetryService.AddSink(openTelemetrySink);
-				var logger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
-				var loggerStrategy = new CommercialUTelLoggerStrategy(telemetryService, token, logger);
-				return loggerStrategy;
+				var fileLogger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
+				return new CommercialUTelLoggerStrategy(telemetryService, telemetryNamespace, fileLogger);
 			});
 
 			// The EU strategy reuses the commercial token but sends to the EU collector, so only
@@ -108,29 +106,27 @@ namespace Dornenor.Providers
 			container.AddSingleton((c) =>
 			{
 				var openTelemetrySink = c.GetRequiredService<OpenTelemetrySink>();
-				var token = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.CommercialAriaToken);
+				var telemetryNamespace = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.CommercialAriaToken);
 				var telemetryService = new TelemetryService(new TelemetryServiceConfiguration()
 				{
 					CollectorUrl = CollectorEndpoint.EU
 				});
 				telemetryService.AddSink(openTelemetrySink);
-				var logger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
-				var loggerStrategy = new EUDBUTelLoggerStrategy(telemetryService, token, logger);
-				return loggerStrategy;
+				var fileLogger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
+				return new EUDBUTelLoggerStrategy(telemetryService, telemetryNamespace, fileLogger);
 			});
 
 			container.AddSingleton((c) =>
 			{
 				var openTelemetrySink = c.GetRequiredService<OpenTelemetrySink>();
-				var token = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.USGAriaToken);
+				var telemetryNamespace = new TelemetryNamespace(AppConfiguration.AriaNamespace, AppConfiguration.USGAriaToken);
 				var telemetryService = new TelemetryService(new TelemetryServiceConfiguration()
 				{
 					CollectorUrl = CollectorEndpoint.USGov
 				});
 				telemetryService.AddSink(openTelemetrySink);
-				var logger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
-				var logStrategy = new USGUTelLoggerStrategy(telemetryService, token, logger);
-				return logStrategy;
+				var fileLogger = c.GetRequiredService<UTelLoggerStrategyFileLogger>();
+				return new USGUTelLoggerStrategy(telemetryService, telemetryNamespace, fileLogger);
 			});
 		}
 

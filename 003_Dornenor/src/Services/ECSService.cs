@@ -29,7 +29,7 @@ namespace Dornenor.Services
                 deviceId = user.Identifier;
             }
 
-            string[] s = [
+            string[] subjectFields = [
                 AppConfiguration.AppEnvironment.ToString(),
                 AppConfiguration.AppVersion.ToString(),
                 deviceId,
@@ -37,7 +37,7 @@ namespace Dornenor.Services
                 user.SharePointCloudEnvironment ?? string.Empty
             ];
 
-            var versionAndDevice = string.Join("|", s);
+            var versionAndDevice = string.Join("|", subjectFields);
             // Base64 of the pipe-joined fields, with null SharePoint values mapped to empty
             // strings.
             return System.Convert.ToBase64String(Encoding.UTF8.GetBytes(versionAndDevice));

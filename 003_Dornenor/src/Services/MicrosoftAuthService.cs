@@ -313,16 +313,12 @@ namespace Dornenor.Services
         {
             if (!string.IsNullOrWhiteSpace(identifier))
             {
-                var account1 = await FindAccountByAccountId(identifier).ConfigureAwait(false);
-
-                return account1;
+                return await FindAccountByAccountId(identifier).ConfigureAwait(false);
             }
 
             if (!string.IsNullOrWhiteSpace(loginHint))
             {
-                var account2 = await FindAccountByUsername(loginHint).ConfigureAwait(false);
-
-                return account2;
+                return await FindAccountByUsername(loginHint).ConfigureAwait(false);
             }
 
             return null;

@@ -27,15 +27,15 @@ namespace Dornenor.Services
             {
                 CheckCertificateRevocationList = true
             };
-            using var GraphClient = new HttpClient(handler)
+            using var graphClient = new HttpClient(handler)
             {
                 BaseAddress = new Uri(GRAPH_API_HOST)
             };
 
-            GraphClient.DefaultRequestHeaders.Remove("Authorization");
-            GraphClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + graphToken);
+            graphClient.DefaultRequestHeaders.Remove("Authorization");
+            graphClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + graphToken);
 
-            using var response = await GraphClient.GetAsync("/v1.0/me/drive/root").ConfigureAwait(false);
+            using var response = await graphClient.GetAsync("/v1.0/me/drive/root").ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
             var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);

@@ -82,7 +82,7 @@ namespace Dornenor.Services
                 var offset = at - DateTime.UtcNow;
 
                 // ~24 days
-                if (offset.TotalMilliseconds > 2_147_483_647)
+                if (offset.TotalMilliseconds > int.MaxValue)
                 {
                     return;
                 }
