@@ -6,7 +6,7 @@ namespace Dornenor.Utils;
 
 public class JsonStringArrayEnumConverterFactory : JsonConverterFactory
 {
-    public override Boolean CanConvert(Type typeToConvert)
+    public override bool CanConvert(Type typeToConvert)
     {
         if (typeToConvert == null)
         {

@@ -49,7 +49,7 @@ namespace Dornenor.Utils
         /// </summary>
         public void Apply(WindowPlacement windowPlacementSettings)
         {
-            if ((object)windowPlacementSettings == null)
+            if (windowPlacementSettings is null)
             {
                 var workArea = GetPrimaryMonitorWorkArea();
                 if (workArea == null)
@@ -64,8 +64,8 @@ namespace Dornenor.Utils
                 int height = Math.Min(Math.Max(workArea.Value.Height, 0), 1080);
 
                 // Top-left position within monitor range
-                int left = Math.Max((int)(workArea.Value.Width - width) / 2, 0);
-                int top = Math.Max((int)(workArea.Value.Height - height) / 2, 0);
+                int left = Math.Max((workArea.Value.Width - width) / 2, 0);
+                int top = Math.Max((workArea.Value.Height - height) / 2, 0);
 
                 // If the work area is no wider than the cap, maximise the window by default
                 bool maximised = workArea.Value.Width <= 1920;
@@ -171,12 +171,12 @@ namespace Dornenor.Utils
             }
 
             var o = obj as WindowPlacement;
-            return (object)o != null && this.Equals(o);
+            return o is not null && this.Equals(o);
         }
 
         public bool Equals(WindowPlacement other)
         {
-            if ((object)other == null)
+            if (other is null)
             {
                 return false;
             }
@@ -223,9 +223,9 @@ namespace Dornenor.Utils
         public static bool operator ==(WindowPlacement self, WindowPlacement other)
         {
             // Two nulls are equal, and null never equals an instance.
-            if ((object)self == null)
+            if (self is null)
             {
-                return (object)other == null;
+                return other is null;
             }
 
             return self.Equals(other);
