@@ -49,7 +49,7 @@ public static class Program
 
       // Holding the mutex while another instance owns the key means that instance's process is a
       // leftover, so it is ended and startup retried.
-      if (!appInstance.IsCurrent & hasHandle)
+      if (!appInstance.IsCurrent && hasHandle)
       {
         residueProcessDetected = true;
         var process = Process.GetProcessesByName(AppConfiguration.AppName)
@@ -86,15 +86,15 @@ public static class Program
         serviceProvider.Register(container);
       }
 
-      using var serviceProvider1 = container.BuildServiceProvider();
+      using var builtContainer = container.BuildServiceProvider();
       try
       {
         foreach (var serviceProvider in serviceProviders)
         {
-          AsyncUtility.RunSync(async () => { await serviceProvider.Boot(serviceProvider1).ConfigureAwait(false); });
+          AsyncUtility.RunSync(async () => { await serviceProvider.Boot(builtContainer).ConfigureAwait(false); });
         }
 
-        var logger = serviceProvider1.GetRequiredService<Logger>();
+        var logger = builtContainer.GetRequiredService<Logger>();
         logger.Log(new ProcessLaunched());
 
         if (residueProcessDetected)
@@ -118,19 +118,19 @@ public static class Program
           logger.Log(ex);
         }
 
-        serviceProvider1.GetRequiredService<Contracts.Processes.IProcess>().Run(appInstance, appActivationArguments, args);
+        builtContainer.GetRequiredService<Contracts.Processes.IProcess>().Run(appInstance, appActivationArguments, args);
       }
       catch (Exception ex)
       {
-        serviceProvider1.GetRequiredService<GlobalExceptionHandler>().HandleCriticalException(ex);
+        builtContainer.GetRequiredService<GlobalExceptionHandler>().HandleCriticalException(ex);
       }
       finally
       {
-        serviceProvider1.GetRequiredService<Logger>().Log(new ProcessTerminated());
+        builtContainer.GetRequiredService<Logger>().Log(new ProcessTerminated());
         // Reverse order stops later providers before the ones they may depend on.
         foreach (var serviceProvider in serviceProviders.Reverse())
         {
-          AsyncUtility.RunSync(async () => { await serviceProvider.Shutdown(serviceProvider1).ConfigureAwait(false); });
+          AsyncUtility.RunSync(async () => { await serviceProvider.Shutdown(builtContainer).ConfigureAwait(false); });
         }
       }
     }
