@@ -1,16 +1,19 @@
+using Microsoft.UI.Xaml.Controls;
+using Dornenor.ViewModels;
+
 namespace Dornenor.Views
 {
-    public sealed partial class AppUpdateStepView : global::Microsoft.UI.Xaml.Controls.UserControl
+    public sealed partial class AppUpdateStepView : UserControl
     {
         /// <summary>
         /// Null when DataContext is not an AppUpdateStepViewModel; bindings then use their
         /// Collapsed fallbacks.
         /// </summary>
-        public global::Dornenor.ViewModels.AppUpdateStepViewModel ViewModel
+        public AppUpdateStepViewModel ViewModel
         {
             get
             {
-                return base.DataContext as global::Dornenor.ViewModels.AppUpdateStepViewModel;
+                return DataContext as AppUpdateStepViewModel;
             }
         }
 

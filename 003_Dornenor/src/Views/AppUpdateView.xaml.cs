@@ -1,15 +1,18 @@
+using Microsoft.UI.Xaml.Controls;
+using Dornenor.ViewModels;
+
 namespace Dornenor.Views
 {
-    public sealed partial class AppUpdateView : global::Microsoft.UI.Xaml.Controls.UserControl
+    public sealed partial class AppUpdateView : UserControl
     {
         /// <summary>
         /// Read from DataContext on each access; null unless it holds an AppUpdateViewModel.
         /// </summary>
-        public global::Dornenor.ViewModels.AppUpdateViewModel ViewModel
+        public AppUpdateViewModel ViewModel
         {
             get
             {
-                return base.DataContext as global::Dornenor.ViewModels.AppUpdateViewModel;
+                return DataContext as AppUpdateViewModel;
             }
         }
 
