@@ -138,12 +138,12 @@ namespace Dornenor.ViewModels
         /// Initializes a new instance of the <see cref="AppUpdateStepViewModel"/> class.
         /// </summary>
         /// <param name="dispatcher">The dispatcher <see cref="IScopedDispatcher"/>.</param>
-        /// <param name="eCSConfiguration">The ECS Configuration <see cref="ECSConfiguration"/>.</param>
+        /// <param name="ecsConfiguration">The ECS Configuration <see cref="ECSConfiguration"/>.</param>
         /// <param name="lifecycleLogger">The app lifecycle logger <see cref="AppLifecycleLogger"/>.</param>
         /// <param name="windowService">The window service <see cref="WindowService"/>.</param>
-        protected AppUpdateStepViewModel(IScopedDispatcher dispatcher, ECSConfiguration eCSConfiguration, AppLifecycleLogger lifecycleLogger, WindowService windowService) : base(dispatcher, lifecycleLogger, windowService)
+        protected AppUpdateStepViewModel(IScopedDispatcher dispatcher, ECSConfiguration ecsConfiguration, AppLifecycleLogger lifecycleLogger, WindowService windowService) : base(dispatcher, lifecycleLogger, windowService)
         {
-            ECSConfiguration = eCSConfiguration;
+            ECSConfiguration = ecsConfiguration;
         }
 
         /// <inheritdoc/>

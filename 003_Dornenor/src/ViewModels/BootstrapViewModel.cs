@@ -33,7 +33,7 @@ namespace Dornenor.ViewModels
             // starts only after both complete.
             await UserSessionRefreshScheduler.Schedule(false).ConfigureAwait(false);
 
-            // Gives the refresh 5000 (presumably milliseconds); on failure the error page carries
+            // Gives the refresh 5000 ms; on failure the error page carries
             // a new bootstrap key so a retry can come back to this step.
             if (!await ECSService.Refresh(5000).ConfigureAwait(false))
             {

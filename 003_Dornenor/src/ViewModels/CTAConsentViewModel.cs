@@ -89,7 +89,7 @@ namespace Dornenor.ViewModels
             lifecycleLogger,
             windowService)
         {
-            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree($"Resources/Dornenor/CTAConsent");
+            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree("Resources/Dornenor/CTAConsent");
         }
 
         public override bool Prepare(object key)

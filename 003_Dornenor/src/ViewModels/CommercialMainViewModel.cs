@@ -303,7 +303,7 @@ namespace Dornenor.ViewModels
         {
             // Only the app info is URL-encoded; the token is inserted as given. Result looks like
             // "access_token=T&dornenorWindowsNativeApp=%7B...%7D".
-            return new[] { ($"access_token", accessToken), ($"dornenorWindowsNativeApp", HttpUtility.UrlEncode(Serializer.Serialize(DornenorWindowsAppInfo))) }
+            return new[] { ("access_token", accessToken), ("dornenorWindowsNativeApp", HttpUtility.UrlEncode(Serializer.Serialize(DornenorWindowsAppInfo))) }
                 .Select(x => $"{x.Item1}={x.Item2}")
                 .Aggregate((x, y) => x + '&' + y);
         }

@@ -66,7 +66,7 @@ namespace Dornenor.ViewModels
             ECSConfiguration = ecsConfig;
             PartAData = partAData;
 
-            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree($"Resources/Dornenor/DependenciesInstaller");
+            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree("Resources/Dornenor/DependenciesInstaller");
         }
 
         public override bool Prepare(object key)

@@ -23,7 +23,7 @@ namespace Dornenor.ViewModels
 
         protected LoaderViewModel(IScopedDispatcher dispatcher, AppLifecycleLogger lifecycleLogger, WindowService windowService) : base(dispatcher, lifecycleLogger, windowService)
         {
-            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree($"Resources/Dornenor/Loader");
+            ResourceMap = ResourceManager.Current.MainResourceMap.GetSubtree("Resources/Dornenor/Loader");
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Dornenor.ViewModels
         /// underscores only.
         /// </summary>
         private static readonly Regex RECORDING_FILENAME = new(@"Recording_[0-9_]+\.webm$");
-        private static readonly Microsoft.Web.WebView2.Core.CoreWebView2PermissionKind[] REQUIRED_PERMISSIONS = [Microsoft.Web.WebView2.Core.CoreWebView2PermissionKind.Camera, Microsoft.Web.WebView2.Core.CoreWebView2PermissionKind.Microphone];
+        private static readonly CoreWebView2PermissionKind[] REQUIRED_PERMISSIONS = [CoreWebView2PermissionKind.Camera, CoreWebView2PermissionKind.Microphone];
 
         protected WebAppStatus Status { get; set; }
         protected Serializer Serializer { get; }
@@ -330,8 +330,8 @@ namespace Dornenor.ViewModels
                             WebView2.CoreWebView2.AddScriptToExecuteOnDocumentCreatedAsync(DornenorWindowGlobalObjectScript).AsTask(),
                             ..REQUIRED_PERMISSIONS.Select(p => WebView2!.CoreWebView2.Profile.SetPermissionStateAsync(
                                 p,
-                                WebAppUrl!.GetLeftPart(UriPartial.Authority).ToString(),
-                                Microsoft.Web.WebView2.Core.CoreWebView2PermissionState.Allow).AsTask())
+                                WebAppUrl!.GetLeftPart(UriPartial.Authority),
+                                CoreWebView2PermissionState.Allow).AsTask())
                         ]
                     ).ConfigureAwait(true);
 
@@ -496,9 +496,9 @@ namespace Dornenor.ViewModels
                 await Dispatcher.Dispatch(message).ConfigureAwait(false);
             }
             // An unknown or missing "type" reads as IDispatchable itself, which cannot be made.
-            catch (Exception e1) when (e1 is JsonException or NotSupportedException)
+            catch (Exception exception) when (exception is JsonException or NotSupportedException)
             {
-                await Dispatcher.Dispatch(new ReceiveMessageFailed(e1)).ConfigureAwait(false);
+                await Dispatcher.Dispatch(new ReceiveMessageFailed(exception)).ConfigureAwait(false);
             }
         }
 

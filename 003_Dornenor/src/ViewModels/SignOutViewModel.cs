@@ -12,15 +12,15 @@ namespace Dornenor.ViewModels;
 [Route(typeof(SignOutRouteKey), InstanceType.Transient)]
 public class SignOutViewModel : LoaderViewModel
 {
-    private        ECSService                      ECSService                      { get; }
-    private        UserSessionRefreshScheduler     UserSessionRefreshScheduler     { get; }
-    protected sealed override bool                 Interactable                    => false;
+    private ECSService ECSService { get; }
+    private UserSessionRefreshScheduler UserSessionRefreshScheduler { get; }
+    protected sealed override bool Interactable => false;
 
     public SignOutViewModel(IScopedDispatcher dispatcher, ECSService ecsService, UserSessionRefreshScheduler userSessionRefreshScheduler, AppLifecycleLogger lifecycleLogger, WindowService windowService)
         : base(dispatcher, lifecycleLogger, windowService)
     {
-        ECSService                      = ecsService;
-        UserSessionRefreshScheduler     = userSessionRefreshScheduler;
+        ECSService = ecsService;
+        UserSessionRefreshScheduler = userSessionRefreshScheduler;
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ public class SignOutViewModel : LoaderViewModel
     public override async void Initialize()
     {
         await UserSessionRefreshScheduler.Schedule(signOutWhenFailed: false).ConfigureAwait(false);
-        await ECSService                 .Refresh(timeout: 5000).ConfigureAwait(false);
+        await ECSService.Refresh(timeout: 5000).ConfigureAwait(false);
 
         Proceed();
     }

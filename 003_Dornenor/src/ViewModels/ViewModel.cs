@@ -11,7 +11,7 @@ namespace Dornenor.ViewModels;
 
 public abstract class ViewModel : ObservableObject, IViewModel
 {
-    protected      WindowService        WindowService       { get; }
+    protected WindowService WindowService { get; }
 
     protected ViewModel(WindowService windowService) => WindowService = windowService;
     
@@ -38,7 +38,7 @@ public abstract class ViewModel : ObservableObject, IViewModel
     }
 
     /// <summary>
-    /// Change notifications are raised through WindowService.InvokeAsync, presumably so bound UI is
+    /// Change notifications are raised through WindowService.InvokeAsync, so bound UI is
     /// updated on the window's thread even when properties are set from background handlers.
     /// </summary>
     protected override async void OnPropertyChanged(PropertyChangedEventArgs e)
