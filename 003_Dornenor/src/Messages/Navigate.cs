@@ -44,11 +44,11 @@ public class Navigate : MessageToWebApp, ILaunchSource
 
     #region Constructors (2)
 
-        /// <summary>
-        /// Parameterless constructor kept for System.Text.Json, which fills Payload and Referrer
-        /// through their setters.
-        /// </summary>
-        [JsonConstructor]
+    /// <summary>
+    /// Parameterless constructor kept for System.Text.Json, which fills Payload and Referrer
+    /// through their setters.
+    /// </summary>
+    [JsonConstructor]
     private Navigate() : base()
     {
     }

@@ -53,7 +53,7 @@ public class ProtocolActivated : Activated
     #region Methods (2)
 
     /// <summary>
-    /// One-way switch. Once set, the flag is never cleared in the shown code.
+    /// One-way switch. Once set, the flag is never cleared.
     /// </summary>
     public void PreventDefault() => this.IsHandled = true;
 
@@ -62,7 +62,7 @@ public class ProtocolActivated : Activated
     {
         // Two activations with the same URI produce the same hash. A null URI gives
         // "protocol_activated|".
-        return ProtocolActivated.ComputeHash($"protocol_activated|{this.TargetUri}");
+        return ComputeHash($"protocol_activated|{this.TargetUri}");
     }
     #endregion Methods
 }

@@ -25,10 +25,10 @@ public class SignIn : Message, Contracts.Dispatchers.IInternalDispatchable
 
     #region Constructors (2)
 
-        /// <summary>
-        /// Deserialization constructor. Payload is filled afterwards through its public setter.
-        /// </summary>
-        [JsonConstructor]
+    /// <summary>
+    /// Deserialization constructor. Payload is filled afterwards through its public setter.
+    /// </summary>
+    [JsonConstructor]
     private SignIn() : base()
     {
     }

@@ -27,11 +27,11 @@ public class SignInCanceled : Message, IAstray
 
     #region Constructors (2)
 
-        /// <summary>
-        /// Public parameterless constructor for deserialization and for cancels that have no
-        /// exception.
-        /// </summary>
-        [JsonConstructor]
+    /// <summary>
+    /// Public parameterless constructor for deserialization and for cancels that have no
+    /// exception.
+    /// </summary>
+    [JsonConstructor]
     public SignInCanceled() : base()
     {
     }

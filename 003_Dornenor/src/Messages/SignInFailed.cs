@@ -33,10 +33,10 @@ public class SignInFailed : Message, IAstray
 
     #region Constructors (2)
 
-        /// <summary>
-        /// Used by System.Text.Json. Payload has no setter, so it is not set on this path.
-        /// </summary>
-        [JsonConstructor]
+    /// <summary>
+    /// Used by System.Text.Json. Payload has no setter, so it is not set on this path.
+    /// </summary>
+    [JsonConstructor]
     private SignInFailed() : base()
     {
     }
