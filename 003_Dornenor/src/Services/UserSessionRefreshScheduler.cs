@@ -204,39 +204,6 @@ namespace Dornenor.Services
             }
         }
 
-        private async Task SignOut(bool signOutWhenFailed, CancellationToken cancellationToken)
-        {
-            try
-            {
-                var promise = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-
-                using var registration = cancellationToken.Register(() => promise.TrySetCanceled());
-
-                lock (ActionsToUnsubscribe)
-                {
-                    ActionsToUnsubscribe.Add(
-                        Dispatcher.Register<SignedOut>((message, _) =>
-                        {
-                            ClearActions();
-                            promise.TrySetResult(true);
-                        })
-                    );
-                }
-
-                await Dispatcher.Dispatch(new SignOut(false)).ConfigureAwait(false);
-
-                await promise.Task.ConfigureAwait(false);
-
-                if (!cancellationToken.IsCancellationRequested)
-                {
-                    await Schedule(signOutWhenFailed, cancellationToken).ConfigureAwait(false);
-                }
-            }
-            catch (OperationCanceledException)
-            {
-            }
-        }
-
         /// <summary>
         /// Runs every stored unregister action, then empties the list. The lock is reentrant, so
         /// handlers can call this while registration is still under way.
