@@ -83,32 +83,10 @@ public class InlineDispatcher : IDispatcherStrategy
             // handled.
             var scopedDispatcher = Container.GetRequiredService<IScopedDispatcher>();
             scopedDispatcher.SetScope(message);
-            await handler(message, scopedDispatcher, () =>
-            {
-                if (func is null)
-                {
-                    return;
-                }
-                // Removal looks up only the exact TMessage key, which is the key the handler was
-                // added under.
-                Registry.TryGetValue(typeof(TMessage), out var funcs);
-                if (funcs is null)
-                {
-                    return;
-                }
-                lock (funcs)
-                {
-                    funcs.Remove(func);
-                }
-            }).ConfigureAwait(false);
+            await handler(message, scopedDispatcher, () => Remove(typeof(TMessage), func)).ConfigureAwait(false);
         };
 
-        // GetOrAdd keeps one shared list per type; Add and Remove on that list lock it.
-        var funcs = Registry.GetOrAdd(typeof(TMessage), new List<InlineHandler>());
-        lock (funcs)
-        {
-            funcs.Add(func);
-        }
+        Add(typeof(TMessage), func);
     }
 
     public Action Register<TMessage>(Func<TMessage, IScopedDispatcher, Task> handler, string source) where TMessage : IDispatchable
@@ -127,28 +105,36 @@ public class InlineDispatcher : IDispatcherStrategy
             await handler(message, scopedDispatcher).ConfigureAwait(false);
         };
 
-        var funcs = Registry.GetOrAdd(typeof(TMessage), new List<InlineHandler>());
-        lock (funcs)
-        {
-            funcs.Add(func);
-        }
+        Add(typeof(TMessage), func);
 
-        return () =>
+        return () => Remove(typeof(TMessage), func);
+    }
+
+    /// <summary>
+    /// GetOrAdd keeps one shared list per type; Add and Remove on that list lock it.
+    /// </summary>
+    private void Add(Type type, InlineHandler handler)
+    {
+        var handlers = Registry.GetOrAdd(type, new List<InlineHandler>());
+        lock (handlers)
         {
-            if (func is null)
-            {
-                return;
-            }
-            Registry.TryGetValue(typeof(TMessage), out var funcs);
-            if (funcs is null)
-            {
-                return;
-            }
-            lock (funcs)
-            {
-                funcs.Remove(func);
-            }
-        };
+            handlers.Add(handler);
+        }
+    }
+
+    /// <summary>
+    /// Removal looks up only the exact key, which is the key the handler was added under.
+    /// </summary>
+    private void Remove(Type type, InlineHandler handler)
+    {
+        if (!Registry.TryGetValue(type, out var handlers))
+        {
+            return;
+        }
+        lock (handlers)
+        {
+            handlers.Remove(handler);
+        }
     }
 
     private sealed class InlineHandler
